@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class DeepLinkCredentials : MonoBehaviour
+{
+    public string playerKey;
+    public string passwordHash;
+}

@@ -1,0 +1,9 @@
+namespace GameCommon.Aptitude
+{
+    public abstract class ItemBase : IItem
+    {
+        public int id;
+
+        public int idValue { get { return id; } }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace GameCommon {
+
+public class DictAttribute : PropertyAttribute {}
+
+}  // namespace GameCommon

@@ -1,0 +1,13 @@
+using UnityEngine.SceneManagement;
+using Debug = UnityEngine.Debug;
+
+
+namespace GameCommon
+{
+    public abstract class ErrorReport
+    {
+	    protected ErrorReport()
+	    {
+	    }
+    }
+}

@@ -1,0 +1,34 @@
+using System.Collections;
+
+namespace GameCommon {
+	public static class RandomUtils {
+		public static void ShuffleList(IList list) {
+			int n = list.Count;  
+			while (n > 1) {  
+				n--;  
+				int k = rng.Next(n + 1);  
+				object value = list[k];  
+				list[k] = list[n];  
+				list[n] = value;  
+			}
+		}
+
+		public static IEnumerator ShuffledRoundRobin(ICollection items) {
+			if (items == null) {
+				throw new System.ArgumentNullException();
+			}
+			IList itemIndices = new ArrayList(items);
+            if (itemIndices.Count == 0) {
+                throw new System.ArgumentException("No items");
+            }
+			while (true) {
+				ShuffleList(itemIndices);
+				foreach (var item in itemIndices) {
+					yield return item;
+				}
+			}
+		}
+
+		private static System.Random rng = new System.Random();
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+using GameCommon.Aptitude;
+
+[Serializable]
+public class ResearchExampleQuestion
+{
+    public VerbalReasoningComprehension item;
+    public InstructionController answerMobileInstructions;
+    public InstructionController answerDesktopInstructions;
+}

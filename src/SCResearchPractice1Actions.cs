@@ -1,0 +1,20 @@
+using GameCommon;
+using GameCommon.Aptitude;
+
+public class SCResearchPractice1Actions : SCResearchBasePracticeActions {
+  public string PassageHighlight1;
+  public string PassageHighlight2;
+  
+  public override void DoInstruction (int x, InstructionBox instructionBox) {
+    switch (x) {
+      case 1:
+      instructionBox.FormatText (emphasisColour);
+      break;
+      case 2:
+      passage.ChangePage (0);
+      HighlightQuotes (PassageHighlight1);
+      HighlightQuotes (PassageHighlight2);
+      break;
+    }
+  }
+}
