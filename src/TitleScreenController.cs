@@ -293,9 +293,9 @@ public class TitleScreenController : MonoBehaviour {
                 bool resumeSave = false;
                 yield return StartCoroutine(resumeDialog.DisplayChoice(
                     (bool answer) => { resumeSave = answer; },
-                    question: I18n.FormatString(I18n._("msg", "You have a saved assessment with username \"{0}\".\nWould you like to resume this assessment, or discard it?"), savedLogin.playerKey),
-                    yesText: I18n._("tsbtn", "Resume"),
-                    noText: I18n._("tsbtn", "Discard")));
+                    message: I18n.FormatString(I18n._("msg", "You have a saved assessment with username \"{0}\".\nWould you like to resume this assessment, or discard it?"), savedLogin.playerKey),
+                    customYesLabel: I18n._("tsbtn", "Resume"),
+                    customNoLabel: I18n._("tsbtn", "Discard")));
 
                 if (resumeSave) {
                     // Resume: use the username and pin of the saved local data
@@ -311,7 +311,7 @@ public class TitleScreenController : MonoBehaviour {
             if (savedLogin == null) {
                 pinInputBox.text = string.Empty;
 
-                if (!string.IsNullOrEmpty(inputPlayerKey)) {
+                if (!string.IsNullOrEmpty(inputPlayerKey) && inputPlayerKey == deepLinkPlayerKey) {
                     // Prefill username and disable textbox if a username was in the deeplink and the local save was discarded
                     loginInputBox.usernameInputField.interactable = false;
                     loginInputBox.usernameInputField.text = inputPlayerKey;
@@ -636,8 +636,8 @@ public class TitleScreenController : MonoBehaviour {
     private IEnumerator ShowTerms(Action<bool> resultCallback) {
         SCAPI.LogBoth("show_terms_and_conditions");
 
-        yield return StartCoroutine(termsDialog.DisplayChoice(resultCallback, termsContent.text));
         termsDialog.gameObject.SetActive(true);
+        yield return StartCoroutine(termsDialog.DisplayChoice(resultCallback, termsContent.text));
 
         SCAPI.LogBoth("dismiss_terms_and_conditions");
     }

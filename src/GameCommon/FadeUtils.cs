@@ -12,6 +12,9 @@ namespace GameCommon {
 		public static void SetFade(bool faded, float alphaValue, params Component[] graphicObjects) {
 			LoopThroughObjectsAndFade(faded ? FADED_ALPHA : alphaValue, graphicObjects);
 		}
+		public static void SetFade(this Component graphicObject, float alphaValue) {
+			LoopThroughObjectsAndFade(alphaValue, graphicObject);
+		}
 
 		private static void LoopThroughObjectsAndFade(float alphaValue, params Component[] graphicObjects) {
 			foreach (var graphicObject in graphicObjects) {

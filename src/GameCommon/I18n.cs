@@ -62,7 +62,7 @@ namespace GameCommon
 					Array.Reverse(args);
 					for (int index = 0; index < args.Length; index++)
 					{
-						args[index] = ((int)args[index]).ToString("00").Reverse();
+						args[index] = new string(((int)args[index]).ToString("00").Reverse().ToArray());
 					}
 				}
 				else
@@ -78,7 +78,7 @@ namespace GameCommon
 						// We don't want to reverse float numbers only ints
 						if (args[i] is float)
 						{
-							args[i] = ((float)args[i]).ToString("n2").Reverse();
+							args[i] = new string(((float)args[i]).ToString("n2").Reverse().ToArray());
 						}
 						else
 						{
@@ -96,7 +96,7 @@ namespace GameCommon
 								}
 								else
 								{
-									args[i] = args[i].ToString().Reverse();
+									args[i] = new string(args[i].ToString().Reverse().ToArray());
 								}
 							}
 						}

@@ -44,6 +44,7 @@ namespace GameCommon
                 statusCodeInfo += String.Format("{0} [http {1}][api {2}] ", response.Key, response.Value.httpStatusCode, GetApiCode(response.Value));
                 rawContentInfo += String.Format("=== {0} response ===\n{1}\n=============\n", response.Key, response.Value.rawContent);
             }
+            Debug.LogError(message + "\n" + statusCodeInfo + "\n" + rawContentInfo);
         }
 
         public static int? GetApiCode(INetworkResponse response) {
@@ -98,7 +99,7 @@ namespace GameCommon
                 httpStatus = response.httpStatusCode;
                 if (httpStatus <= 0) {
 					SCConnectivityChecker.instance.StartChecks();
-                    if (attemptNumber == 3) {
+                    if (attemptNumber > 3) {
 						onResponse (new AptitudeImageResponse (BaseAptitudeResponse.Type.ConnectivityError, httpStatus, response.rawContentBytes));
                         response.request.Dispose();
 						yield break;
@@ -108,7 +109,7 @@ namespace GameCommon
                     break;
                 } else {
                     int contentLength = 0;
-                    if (Int32.TryParse(response.responseHeaders["content-length"], out contentLength)) {
+                    if (response.responseHeaders.TryGetValue("content-length", out string contentLengthHeader) && Int32.TryParse(contentLengthHeader, out contentLength)) {
                         if (response.rawContentBytes.Length != contentLength) {
                             response.request.Dispose();
                             break;

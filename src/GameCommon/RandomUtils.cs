@@ -1,13 +1,14 @@
 using System.Collections;
+using System.Collections.Generic;
 
 namespace GameCommon {
 	public static class RandomUtils {
-		public static void ShuffleList(IList list) {
+		public static void ShuffleList<T>(this IList<T> list) {
 			int n = list.Count;  
 			while (n > 1) {  
 				n--;  
 				int k = rng.Next(n + 1);  
-				object value = list[k];  
+				T value = list[k];  
 				list[k] = list[n];  
 				list[n] = value;  
 			}
@@ -17,7 +18,7 @@ namespace GameCommon {
 			if (items == null) {
 				throw new System.ArgumentNullException();
 			}
-			IList itemIndices = new ArrayList(items);
+			IList<object> itemIndices = new ArrayList(items).ToArray();
             if (itemIndices.Count == 0) {
                 throw new System.ArgumentException("No items");
             }

@@ -108,7 +108,7 @@ namespace GameCommon {
         yield return StartCoroutine(specsDialog.DisplayMessage(
               I18n._("msg", "This app doesn't have the necessary access permissions " +
                 "to save your results. Please use a different device.")
-              , btnLabel: I18n._("btn", "Quit")
+              , buttonLabel: I18n._("btn", "Quit")
               ));
         Application.Quit();
         yield break;
@@ -118,7 +118,7 @@ namespace GameCommon {
         yield return StartCoroutine(AudioUtils.FadeAudioIn(0.1f));
         yield return StartCoroutine(specsDialog.DisplayMessage(
               I18n._("msg", specsText.text)
-              , btnLabel: I18n._("btn", "OK")
+              , buttonLabel: I18n._("btn", "OK")
               ));
         yield return StartCoroutine(AudioUtils.FadeAudioOut(0.1f));
       }

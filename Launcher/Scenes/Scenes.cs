@@ -1,0 +1,9 @@
+// One builder a scene: what each Unity scene of the game holds.
+using UnityEngine;
+
+public static class Scenes {
+    public static void Register() {
+        Headless.RegisterScene("StartScreen", StartScreen.Build);
+        Headless.RegisterScene("TitleScreen", TitleScreen.Build);
+    }
+}

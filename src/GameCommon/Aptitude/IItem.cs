@@ -1,0 +1,7 @@
+namespace GameCommon.Aptitude
+{
+    public interface IItem
+    {
+        int idValue { get; }
+    }
+}

@@ -1,0 +1,6 @@
+using System.Collections;
+
+namespace GameCommon
+{
+    public delegate IEnumerator TitleScreenReturner();
+}

@@ -1,0 +1,8 @@
+namespace GameMetricsApi
+{
+	public enum GameType
+	{
+		PERSONALITY,
+		ABILITY
+	}
+}

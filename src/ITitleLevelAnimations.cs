@@ -1,0 +1,11 @@
+using System.Collections;
+
+public interface ITitleLevelAnimations {
+    IEnumerator TitleIntroAnimation();
+    IEnumerator ShowCredits();
+    IEnumerator TitleScreenOutroAnimation();
+    IEnumerator TermsAndConditionsIntroAnimation();
+    IEnumerator WelcomeScreenIntroAnimation();
+    IEnumerator WelcomeScreenOutroAnimation();
+    IEnumerator OutroOutroAnimation();
+}

@@ -1,0 +1,4 @@
+public enum LevelType {
+    PERSONALITY,
+    APTITUDE
+}

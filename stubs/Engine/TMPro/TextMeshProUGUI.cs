@@ -1,0 +1,5 @@
+// Stand-in for TextMeshPro's TextMeshProUGUI (see README).
+namespace TMPro
+{
+	public class TextMeshProUGUI : TMP_Text { }
+}

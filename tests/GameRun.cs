@@ -1,0 +1,57 @@
+// Runs the game as the launcher does (its config, start-up, scene builders and commands) on the engine stand-in,
+// against the server stand-in on a loopback port; frames are stepped without real-time pacing.
+using Server;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public sealed class GameRun {
+    static MetricsServer server;
+    static int port;
+    public static readonly string serverState = Temp();
+
+    public readonly StringWriter screen = new StringWriter();
+    public readonly string dataFolder;
+    readonly Commands commands = new Commands();
+
+    // A new run of the game at that scene; the same data folder for a game started again.
+    public GameRun(string scene, string dataFolder = null, bool newServerState = true) {
+        if (server == null) {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            server = new MetricsServer(Path.Combine(AppContext.BaseDirectory, "data"), serverState, TextWriter.Null);
+            server.Start(port);
+        }
+        if (newServerState && Directory.Exists(serverState)) Directory.Delete(serverState, true);
+        this.dataFolder = dataFolder ?? Temp();
+        string folder = Temp();
+        File.WriteAllText(Path.Combine(folder, "config.ini"),
+            $"[game]\ndata_folder = {this.dataFolder}\n[api]\nenvironment = http://127.0.0.1:{port}/metrics\n");
+        Headless.Reset();
+        Headless.screen = screen;
+        Program.Boot(folder, string.Empty);
+        SceneManager.LoadSceneAsync(scene);
+    }
+
+    public static string Temp() => Directory.CreateTempSubdirectory("skyrisecity").FullName;
+
+    // Feeds the lines as the launcher does, then runs frames until they are done and `seconds` more have passed,
+    // or until the given scene is reached.
+    public void Play(float seconds, params string[] lines) {
+        foreach (string line in lines) commands.Add(line);
+        for (int frame = 0; frame < 60 * 120 && !commands.idle; frame++) Step();
+        for (int frame = 0; frame < seconds * 60; frame++) Step();
+    }
+
+    public void PlayUntilScene(string scene, params string[] lines) {
+        foreach (string line in lines) commands.Add(line);
+        for (int frame = 0; frame < 60 * 120 && SceneManager.GetActiveScene().name != scene; frame++) Step();
+    }
+
+    void Step() {
+        Headless.Frame();
+        commands.Step();
+        Thread.Sleep(1); // the server's replies come back in real time
+    }
+}

@@ -1,0 +1,81 @@
+// Issue 3: the start screen and logging in on the title screen, against the server stand-in.
+using GameCommon;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class LoginTests {
+    static readonly string[] NEW_PLAYER = { "click Play", "type Username newplayer", "click Submit" };
+    static readonly string[] INTRO = { "click Accept", "click InstructionsOK", "click HonestyOK" };
+
+    static GameRun TitleScreen(string dataFolder = null, bool newServerState = true) {
+        var game = new GameRun("TitleScreen", dataFolder, newServerState);
+        Headless.RegisterScene("BalloonBurst", () => new GameObject("FirstLevel"));
+        return game;
+    }
+
+    [Fact]
+    public void ChoosingWelshTranslatesTheTitleScreen() {
+        var game = new GameRun("StartScreen");
+        game.PlayUntilScene("TitleScreen", "wait 1", "key DownArrow", "click LanguageOK", "click LanguageYes");
+        game.Play(1);
+        Assert.Contains("[LanguageConfirm] Defnyddio Cymraeg?", game.screen.ToString());
+        Assert.Contains("[Play] Chwarae", game.screen.ToString());
+        I18n.ChangeLocale("en_GB");
+    }
+
+    [Fact]
+    public void NewPlayerLoginReachesTheFirstLevel() {
+        var game = TitleScreen();
+        game.PlayUntilScene("BalloonBurst", NEW_PLAYER.Concat(INTRO).ToArray());
+
+        Assert.Equal("BalloonBurst", SceneManager.GetActiveScene().name);
+        Assert.Equal(new[] { "balloonburst", "codebreaker", "stickynotes" }, SessionInfo.instance.levels.Select(l => l.id));
+        Assert.Contains("[Login] Starting assessment...", game.screen.ToString());
+        var saved = SCSavedLogin.Load(game.dataFolder);
+        Assert.Equal(SCAPI.personalityInstance.sessionKey, saved.sessionKeyPrs);
+        Assert.Equal(SCAPI.aptitudeInstance.sessionKey, saved.sessionKeyApt);
+        Assert.True(File.Exists(Path.Combine(GameRun.serverState, "newplayer", "personality.json")));
+        Assert.True(File.Exists(Path.Combine(GameRun.serverState, "newplayer", "aptitude.json")));
+    }
+
+    [Fact]
+    public void UnknownUsernameIsAskedAgain() {
+        var game = TitleScreen();
+        game.Play(1, "click Play", "type Username nobody", "click Submit", "click LoginErrorOK",
+            "type Username newplayer", "click Submit");
+        string screen = game.screen.ToString();
+        Assert.Contains("[LoginError] Username not recognized", screen);
+        Assert.True(screen.IndexOf("[Login] Starting assessment...") > screen.IndexOf("Username not recognized"));
+    }
+
+    [Fact]
+    public void WrongPinOrCompletedPlayerShowsTheGamesMessage() {
+        var game = TitleScreen();
+        game.Play(1, "click Play", "type Username pinplayer", "type Pin 1111", "click Submit", "click LoginErrorOK",
+            "type Username doneplayer", "click Submit");
+        Assert.Contains("[LoginError] There was an error verifying your username (Code A1001A1001)", game.screen.ToString());
+        Assert.Contains("[LoginError] You have already taken this assessment!", game.screen.ToString());
+    }
+
+    [Fact]
+    public void StartingAgainResumesTheSavedLogin() {
+        var first = TitleScreen();
+        first.Play(1, "click Play", "type Username pinplayer", "type Pin 4321", "click Submit", "click Accept");
+        string sessionKey = SCAPI.personalityInstance.sessionKey;
+
+        var game = TitleScreen(first.dataFolder, newServerState: false);
+        game.PlayUntilScene("BalloonBurst", "click Play", "click Resume");
+        Assert.Contains("[SavedLogin] You have a saved assessment with username \"pinplayer\".", game.screen.ToString());
+        Assert.Contains("[Login] Resuming assessment...", game.screen.ToString());
+        Assert.Equal(sessionKey, SCAPI.personalityInstance.sessionKey);
+    }
+
+    [Fact]
+    public void DecliningTheTermsGoesBackToTheTitle() {
+        var game = TitleScreen();
+        game.Play(1, NEW_PLAYER.Append("click Decline").ToArray());
+        Assert.Equal(2, game.screen.ToString().Split("== scene TitleScreen ==").Length - 1);
+        Assert.Null(SCSavedLogin.Load(game.dataFolder));
+    }
+}
