@@ -11,7 +11,7 @@ public class Commands {
 
     readonly Queue<string> pending = new Queue<string>();
     float waitUntil;
-    float targetDeadline = -1f;
+    readonly System.Diagnostics.Stopwatch targetWait = new System.Diagnostics.Stopwatch();
 
     public bool quit { get; private set; }
     public bool idle => pending.Count == 0 && Time.time >= waitUntil;
@@ -28,7 +28,7 @@ public class Commands {
             line = pending.Peek();
         }
         if (Run(line)) {
-            targetDeadline = -1f;
+            targetWait.Reset();
             lock (pending) pending.Dequeue();
         }
     }
@@ -72,10 +72,10 @@ public class Commands {
         return null;
     }
 
-    // A target that is not there yet is looked for again each frame, for a while.
+    // A target that is not there yet is looked for again each frame, for a while (real time: replies take it).
     bool Missing(string line) {
-        if (targetDeadline < 0f) targetDeadline = Time.time + TARGET_WAIT_SECONDS;
-        if (Time.time < targetDeadline) return false;
+        targetWait.Start();
+        if (targetWait.Elapsed.TotalSeconds < TARGET_WAIT_SECONDS) return false;
         Console.Error.WriteLine("not on screen: " + line);
         return true;
     }

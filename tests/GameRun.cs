@@ -36,12 +36,13 @@ public sealed class GameRun {
 
     public static string Temp() => Directory.CreateTempSubdirectory("skyrisecity").FullName;
 
-    // Feeds the lines as the launcher does, then runs frames until they are done and `seconds` more have passed,
-    // or until the given scene is reached.
+    // Feeds the lines as the launcher does, then runs frames until they are done and `seconds` more have passed
+    // (in game time and in real time, for the server's replies); or until the given scene is reached.
     public void Play(float seconds, params string[] lines) {
         foreach (string line in lines) commands.Add(line);
         for (int frame = 0; frame < 60 * 120 && !commands.idle; frame++) Step();
-        for (int frame = 0; frame < seconds * 60; frame++) Step();
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        for (int frame = 0; frame < seconds * 60 || clock.Elapsed.TotalSeconds < seconds; frame++) Step();
     }
 
     public void PlayUntilScene(string scene, params string[] lines) {
