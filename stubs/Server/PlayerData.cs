@@ -13,7 +13,8 @@ record Player(string Key, string Pin, string SupportEmail, string SurveyUrl, Lis
 record Settings(string MinGameVersion, string AppDownloadUrl, List<Player> Players);
 
 // The sessions of one player for one game type, in <state>/<player>/<type>.json:
-// { "sessions": [ { "session_key", "created", "uploads": [ the upload body with its events decoded, "received" ] } ] }
+// { "sessions": [ { "session_key", "created", "uploads": [ the body of upload_session, start-level or items/answers with its events decoded, "received" ] } ],
+//   "levels": { "<aptitude level id>": { "started" (start-level), "handed_out": n first items of the bank, "answers": { "<item id>": "answer" } } } }
 class PlayerState
 {
     readonly string file;
@@ -26,6 +27,8 @@ class PlayerState
     }
 
     public JsonArray Sessions => root["sessions"].AsArray();
+
+    public JsonObject Levels => (root["levels"] ??= new JsonObject()).AsObject();
 
     public IEnumerable<JsonNode> Events => Sessions.SelectMany(s => s["uploads"].AsArray()).SelectMany(u => u["session_events"].AsArray());
 

@@ -466,6 +466,7 @@ namespace GameCommon.Aptitude
 
         private IEnumerator SubmitAnswers()
         {
+            yield return null; // so that StartAnswerSubmission stores this coroutine before it ends (it may need no wait)
             while (answersDict.Count > 0)
             {
                 var answerStringDict = new Dictionary<int, string>();
