@@ -188,7 +188,7 @@ public class BalloonBurstLevelController : PersonalityGameLevel
 
     private void DesktopSetup()
     {
-        foreach (KeyboardKey key in desktopUI.GetComponentsInChildren<KeyboardKey>())
+        foreach (KeyboardKey key in desktopUI.GetComponentsInChildren<KeyboardKey>(true))
         {
             key.Disabled = true;
         }
@@ -221,6 +221,8 @@ public class BalloonBurstLevelController : PersonalityGameLevel
             DisableInput();
 
             yield return StartCoroutine(balloonController.Pop());
+            currentTrialNum++;
+            updateText();
 
             yield return new WaitForSeconds(postPopPause);
             api.Log("popped", levelId);

@@ -51,7 +51,7 @@ class LevelSummaryController : MonoBehaviour {
     }
 
     public void Update() {
-        if (continueButton.gameObject.activeSelf || continueButton.enabled) {
+        if (continueButton.gameObject.activeSelf && continueButton.enabled) {
             if (Input.GetKeyDown(KeyCode.Return)) {
                 ContinuePressed();
             }

@@ -56,7 +56,7 @@ public class SCBalloonBurstInstructionActions : InstructionActions
                 break;
 
             case 5:
-                iTween.ScaleAdd(balloon, iTween.Hash("x", balloonScaleIncrease * x, "y", balloonScaleIncrease * x, "time", balloonScaleTime));
+                iTween.ScaleAdd(balloon, iTween.Hash("x", balloonScaleIncrease, "y", balloonScaleIncrease, "time", balloonScaleTime));
                 audioManager.Play(inflateSound);
                 ++numPumps;
                 bankButtonText.text = I18n.FormatString(buttonText, moneyPerPump * numPumps);
@@ -64,14 +64,14 @@ public class SCBalloonBurstInstructionActions : InstructionActions
 
             case 6:
                 instructionBox.FormatText(emphasisColour);
-                iTween.ScaleAdd(balloon, iTween.Hash("x", balloonScaleIncrease * x, "y", balloonScaleIncrease * x, "time", balloonScaleTime));
+                iTween.ScaleAdd(balloon, iTween.Hash("x", balloonScaleIncrease, "y", balloonScaleIncrease, "time", balloonScaleTime));
                 audioManager.Play(inflateSound);
                 ++numPumps;
                 bankButtonText.text = I18n.FormatString(buttonText, moneyPerPump * numPumps);
                 break;
 
             case 7:     // Demonstrate banking
-				bankedText.text = I18n.FormatString(I18n._(context: "bblbl", msgid: "${0:N2}"), moneyPerPump * numPumps);
+				bankedText.text = I18n.FormatString(I18n._(context: "bblbl", text: "${0:N2}"), moneyPerPump * numPumps);
                 iTween.ScaleTo(bankedText.gameObject, iTween.Hash("x", 1.35, "y", 1.35, "time", .75f, "easetype", iTween.EaseType.easeOutCubic));
 
                 balloon.GetComponent<Image>().CrossFadeAlpha(0, 1f, false);
@@ -98,8 +98,9 @@ public class SCBalloonBurstInstructionActions : InstructionActions
 
     public override void CleanUp()
     {
+        StopAllCoroutines();
         iTween.Stop(balloon);
-		bankedText.text = I18n.FormatString(I18n._(context: "bblbl", msgid: "${0:N2}"), 0f);
+		bankedText.text = I18n.FormatString(I18n._(context: "bblbl", text: "${0:N2}"), 0f);
         balloon.transform.localScale = initialScale;
         helpButton.GetComponent<Animator>().Play("Disabled");
         numPumps = 0;
@@ -116,9 +117,9 @@ public class SCBalloonBurstInstructionActions : InstructionActions
             balloon.gameObject.SetActive(true);
             for (var i = 0; i < 4; ++i)
             {
-                iTween.ScaleAdd(balloon, iTween.Hash("x", balloonScaleIncrease * i, "y", balloonScaleIncrease * i, "time", balloonScaleTime));
+                iTween.ScaleAdd(balloon, iTween.Hash("x", balloonScaleIncrease, "y", balloonScaleIncrease, "time", balloonScaleTime));
                 audioManager.Play(inflateSound);
-                bankButtonText.text = I18n.FormatString(buttonText, moneyPerPump * i);
+                bankButtonText.text = I18n.FormatString(buttonText, moneyPerPump * (i + 1));
                 yield return new WaitForSeconds(.5f);
             }
             balloonAnimator.Play("PopBalloon0");

@@ -1,7 +1,6 @@
 // The parts that every level scene holds, so that each level's builder stays short: the root with the level controller and
 // its error dialog, the "please wait" text, the instructions with their box, the help and mute buttons, and desktop key hints.
 // (The screen fade and audio manager are UI.ScreenFade and UI.AudioManager.)
-using GameCommon;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -5,5 +5,7 @@ public static class Scenes {
     public static void Register() {
         Headless.RegisterScene("StartScreen", StartScreen.Build);
         Headless.RegisterScene("TitleScreen", TitleScreen.Build);
+        Headless.RegisterScene("BalloonBurst", BalloonBurst.Build);
+        Headless.RegisterScene("LevelSummary", LevelSummary.Build);
     }
 }

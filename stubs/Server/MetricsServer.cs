@@ -176,6 +176,8 @@ public class MetricsServer
         using (var reader = new StreamReader(gzip, Encoding.UTF8)) {
             upload["session_events"] = JsonNode.Parse(reader.ReadToEnd());
         }
+        log.WriteLine($"{key} uploads: " + string.Join(" ", upload["session_events"].AsArray()
+            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))));
         upload["received"] = DateTime.UtcNow.ToString("o");
         session["uploads"].AsArray().Add(upload);
         state.Save();

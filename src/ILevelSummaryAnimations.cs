@@ -1,0 +1,10 @@
+using System.Collections;
+
+public interface ILevelSummaryAnimations
+{
+    void LevelSummarySetup();
+
+    IEnumerator AfterFadeInAnimation();
+
+    IEnumerator BeforeFadeOutAnimation();
+}
