@@ -158,7 +158,7 @@ public class FocusGroupLevelController : PersonalityGameLevel
 	private IEnumerator GameSequence()
 	{
 		var sequenceList = JsonMapper.ToObject(sequencesJson.text);
-		var seqNum = (int)(Random.value * ((ICollection)sequenceList).Count);
+		var seqNum = Random.Range(0, ((ICollection)sequenceList).Count);
 		var sequence = (JsonData)sequenceList[seqNum];
 		var imageIds = new int[((ICollection)sequence).Count];
 
@@ -281,7 +281,6 @@ public class FocusGroupLevelController : PersonalityGameLevel
 			}
 
 			//6. wait for response
-			emotionConfirmed = false;
 
 			while (!emotionConfirmed)
 			{
