@@ -180,6 +180,8 @@ public class MetricsServer
             return new Reply(404, CODE_ERROR_MISSING_SESSION_ID, key);
         }
         session["uploads"].AsArray().Add(Received(upload));
+        log.WriteLine($"{key} uploads: " + string.Join(" ", upload["session_events"].AsArray()
+            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))));
         state.Save();
         return new Reply(200, CODE_OK_DATA_QUEUED, key);
     }
@@ -191,8 +193,6 @@ public class MetricsServer
         using (var reader = new StreamReader(gzip, Encoding.UTF8)) {
             upload["session_events"] = JsonNode.Parse(reader.ReadToEnd());
         }
-        log.WriteLine($"{key} uploads: " + string.Join(" ", upload["session_events"].AsArray()
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))));
         upload["received"] = DateTime.UtcNow.ToString("o");
         return upload;
     }
