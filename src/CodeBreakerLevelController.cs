@@ -17,7 +17,7 @@ public class CodeBreakerLevelController : PersonalityGameLevel {
     public float speed;
     public CodeRing.Pattern pattern;
     public CodeRing.Direction direction;
-    [Range(0, 10)]
+    [Range(0, 9)]
     public int digit;
   }
 
@@ -407,6 +407,7 @@ public class CodeBreakerLevelController : PersonalityGameLevel {
   }
 
   private void EnableOnScreenKeyboardPress() {
+    desktopUI.SetActive(true);
     KeyboardKey[] keys = desktopUI.GetComponentsInChildren<KeyboardKey>();
     foreach (KeyboardKey key in keys) {
       key.Disabled = false;

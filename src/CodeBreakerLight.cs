@@ -32,6 +32,7 @@ public class CodeBreakerLight : MonoBehaviour {
   }
 
   public void UpdateState(State state) {
+    this.state = state;
     if (state == State.NORMAL) {
       lightImg.sprite = normalLight;
       if (hasLines) {

@@ -80,7 +80,7 @@ public class CodeRing : MonoBehaviour {
     }
   }
 
-  public void StartSpin(float speed, float segmentSize, Pattern pattern, Direction direction, int targetDigit) {
+  public void StartSpin(float speed, float segmentSize, Pattern pattern = Pattern.RADAR, Direction direction = Direction.CLOCKWISE, int targetDigit = 0) {
     outerImage.sprite = outerNormalSprite;
     innerImage.sprite = innerNormalSprite;
 

@@ -70,17 +70,17 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
-		// Depth first; inactive objects are skipped unless asked for.
+		// Depth first; inactive children are skipped unless asked for (this object is always searched, as in Unity).
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			var found = new List<T>();
-			Collect(found, includeInactive);
+			Collect(found, includeInactive, true);
 			return found.ToArray();
 		}
 
-		void Collect<T>(List<T> found, bool includeInactive)
+		void Collect<T>(List<T> found, bool includeInactive, bool self = false)
 		{
-			if (!includeInactive && !activeInHierarchy)
+			if (!includeInactive && !self && !activeInHierarchy)
 				return;
 			found.AddRange(components.OfType<T>());
 			foreach (Transform child in transform)
