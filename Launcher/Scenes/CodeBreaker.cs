@@ -44,6 +44,7 @@ public static class CodeBreaker {
         var quitActions = Level.Instructions<CodeBreakerDesktopInstructionActions>(root, "desktopquit");
         level.desktopInstructions = actions.GetComponent<InstructionController>();
         level.desktopQuitInstructions = quitActions.GetComponent<InstructionController>();
+        Level.Mute(root);
         var help = Level.Help(root, level.desktopInstructions, null, level.OnHelpPressed, level.OnHelpDismissed);
         help.button.interactable = false;
         level.helpButton = help.button;
@@ -78,7 +79,7 @@ public static class CodeBreaker {
         animations.unlockedIndicator = UI.Object("Unlocked", root, false);
     }
 
-    // A dial with its digits' labels (the dial's name), 0 to 9.
+    // A dial, with labels for its first `labels` digits (named as the dial).
     static CodeRing Ring(string name, Transform parent, UnityAction onOverTarget, int labels) {
         var ring = UI.Add<CodeRing>(name, parent);
         ring.movingSegment = UI.Add<Image>("Segment", ring.transform);
