@@ -37,7 +37,7 @@ public class SCTicketMasterDesktopInstructionActions : InstructionActions {
       
       case 3:
         instructionBox.FormatText (emphasisColour);
-        StartCoroutine (CycleNumbers (topItem.GetComponentInChildren <TextWrapper> (), evenNumbers));
+        StartCoroutine (CycleNumbers (topItem.GetComponentInChildren <TextWrapper> (true), evenNumbers));
         instructionController.AllowScreenTap = false;
        
         StartCoroutine (WaitForKeyboardKey (KeyCode.Q));
@@ -52,7 +52,7 @@ public class SCTicketMasterDesktopInstructionActions : InstructionActions {
         StartCoroutine (noButton.StartDemo (0.4f));
         StartCoroutine (WaitForKeyboardKey (KeyCode.P));
 
-        StartCoroutine (CycleNumbers (topItem.GetComponentInChildren <TextWrapper> (), oddNumbers));
+        StartCoroutine (CycleNumbers (topItem.GetComponentInChildren <TextWrapper> (true), oddNumbers));
         break;
       
       case 5:
@@ -94,8 +94,8 @@ public class SCTicketMasterDesktopInstructionActions : InstructionActions {
         StopAllCoroutines ();
         bottomItem.SetActive (false);
 
-        topErrorOverlay.GetComponentInChildren <TextWrapper> ().text = I18n._ ("msg", "Too\nEarly");
-        bottomErrorOverlay.GetComponentInChildren <TextWrapper> ().text = I18n._ ("msg", "Too\nEarly");
+        topErrorOverlay.GetComponentInChildren <TextWrapper> (true).text = I18n._ ("msg", "Too\nEarly");
+        bottomErrorOverlay.GetComponentInChildren <TextWrapper> (true).text = I18n._ ("msg", "Too\nEarly");
 
         topErrorOverlay.SetActive (true);
         bottomErrorOverlay.SetActive (true);
@@ -103,8 +103,8 @@ public class SCTicketMasterDesktopInstructionActions : InstructionActions {
         break;
       
       case 9:
-        topErrorOverlay.GetComponentInChildren <TextWrapper> ().text = I18n._ ("msg", "Too\nSlow");
-        bottomErrorOverlay.GetComponentInChildren <TextWrapper> ().text = I18n._ ("msg", "Too\nSlow");
+        topErrorOverlay.GetComponentInChildren <TextWrapper> (true).text = I18n._ ("msg", "Too\nSlow");
+        bottomErrorOverlay.GetComponentInChildren <TextWrapper> (true).text = I18n._ ("msg", "Too\nSlow");
         
         break;
       

@@ -14,7 +14,7 @@ public class SCTicketMasterLevelAnimations : MonoBehaviour {
   public GameObject incorrect;
   
   public IEnumerator ShowSymbol (TicketMasterTrial.Position pos) {
-    if (pos == TicketMasterTrial.Position.Top) {
+    if (pos == TicketMasterTrial.Position.TOP) {
       topSymbol.SetActive (true);
     }
     else {
@@ -25,7 +25,7 @@ public class SCTicketMasterLevelAnimations : MonoBehaviour {
   }
 
   public IEnumerator HideSymbol (TicketMasterTrial.Position pos) {
-    if (pos == TicketMasterTrial.Position.Top) {
+    if (pos == TicketMasterTrial.Position.TOP) {
       topSymbol.SetActive (false);
       topError.SetActive (false);
     }
@@ -39,14 +39,14 @@ public class SCTicketMasterLevelAnimations : MonoBehaviour {
   }
 
   public IEnumerator ShowError (string errorText, TicketMasterTrial.Position pos) {
-    if (pos == TicketMasterTrial.Position.Top) {
+    if (pos == TicketMasterTrial.Position.TOP) {
       topSymbol.SetActive (false);
-      topError.GetComponentInChildren <TextWrapper> ().text = errorText;
+      topError.GetComponentInChildren <TextWrapper> (true).text = errorText;
       topError.SetActive (true);
     }
     else {
       bottomSymbol.SetActive (false);
-      bottomError.GetComponentInChildren <TextWrapper> ().text = errorText;
+      bottomError.GetComponentInChildren <TextWrapper> (true).text = errorText;
       bottomError.SetActive (true);
     }
 
@@ -54,13 +54,13 @@ public class SCTicketMasterLevelAnimations : MonoBehaviour {
   }
 
   public IEnumerator ShowCorrect (TicketMasterTrial.Position pos) {
-    correct.transform.position = (pos == TicketMasterTrial.Position.Top) ? topSymbol.transform.position : bottomSymbol.transform.position;
+    correct.transform.position = (pos == TicketMasterTrial.Position.TOP) ? topSymbol.transform.position : bottomSymbol.transform.position;
     correct.SetActive (true);
     yield return null;
   }
 
   public IEnumerator ShowIncorrect (TicketMasterTrial.Position pos) {
-    incorrect.transform.position = (pos == TicketMasterTrial.Position.Top) ? topSymbol.transform.position : bottomSymbol.transform.position;
+    incorrect.transform.position = (pos == TicketMasterTrial.Position.TOP) ? topSymbol.transform.position : bottomSymbol.transform.position;
     incorrect.SetActive (true);
     yield return null;
   }

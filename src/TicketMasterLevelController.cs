@@ -171,7 +171,7 @@ public class TicketMasterLevelController : PersonalityGameLevel
 
 		InstructionController instructionController = DeviceUtils.IsDesktopOS() ? desktopInstructions : instructions;
 		// show instructions if a controller has been provided
-		if (instructions != null) {
+		if (instructionController != null) {
 			yield return StartCoroutine (instructionController.ShowInstructions("ticketmaster"));
 		}
 
@@ -251,7 +251,7 @@ public class TicketMasterLevelController : PersonalityGameLevel
 
 			float startTime = Time.time;
 			float waitTime = 0f;
-			if (trialNum >= numIntroTrialsPerPos - 1) {
+			if (trialNum >= numIntroTrialsPerPos) {
 				waitTime = Mathf.Lerp(maxIntroWaitTime, trialWaitTime, ((float)trialNum - numIntroTrialsPerPos) / numIntroTrialsPerPos);
 			} else {
 				waitTime = Mathf.Lerp(maxIntroWaitTime, trialWaitTime, (float)trialNum / numIntroTrialsPerPos);
