@@ -9,5 +9,6 @@ public static class Scenes {
         Headless.RegisterScene("LevelSummary", LevelSummary.Build);
         Headless.RegisterScene("FocusGroup", FocusGroup.Build);
         Headless.RegisterScene("CodeBreaker", CodeBreaker.Build);
+        Headless.RegisterScene("TicketMaster", TicketMaster.Build);
     }
 }
