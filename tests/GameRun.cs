@@ -34,6 +34,11 @@ public sealed class GameRun {
         SceneManager.LoadSceneAsync(scene);
     }
 
+    // The server stand-in stopped (the game's requests fail to connect), then back on its port.
+    public static void StopServer() => server.Stop();
+
+    public static void RestartServer() => server.Start(port);
+
     public static string Temp() => Directory.CreateTempSubdirectory("skyrisecity").FullName;
 
     // Feeds the lines as the launcher does, then runs frames until they are done and `seconds` more have passed

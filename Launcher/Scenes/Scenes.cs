@@ -7,5 +7,7 @@ public static class Scenes {
         Headless.RegisterScene("TitleScreen", TitleScreen.Build);
         Headless.RegisterScene("BalloonBurst", BalloonBurst.Build);
         Headless.RegisterScene("LevelSummary", LevelSummary.Build);
+        Headless.RegisterScene("GameSummary", GameSummary.Build);
+        Headless.RegisterScene("BreakScreen", BreakScreen.Build);
     }
 }

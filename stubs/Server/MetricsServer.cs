@@ -130,7 +130,8 @@ public class MetricsServer
         HashSet<string> completed = Completed(player, state);
         // A session key sent by the game is that of a saved login: its session is resumed.
         JsonObject resumed = state.FindSession(query["session_key"]);
-        int code = plan.All(l => completed.Contains(l.Id)) ? CODE_OK_GAME_COMPLETE
+        // The game is complete once its "gameend" came (all levels done is not enough: the game summary is still to come).
+        int code = state.Events.Any(e => (string)e["event"] == "gameend") || plan.All(l => player.Completed?.Contains(l.Id) == true) ? CODE_OK_GAME_COMPLETE
             : resumed != null || state.Events.Any() || state.Levels.Count > 0 || plan.Any(l => completed.Contains(l.Id)) ? CODE_OK_GAME_IN_PROGRESS : CODE_OK_GAME_NOT_STARTED;
         JsonObject session = resumed
             ?? (code == CODE_OK_GAME_NOT_STARTED ? null : state.Sessions.LastOrDefault()?.AsObject()) ?? state.NewSession();
