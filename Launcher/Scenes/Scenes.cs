@@ -11,5 +11,7 @@ public static class Scenes {
         Headless.RegisterScene("CodeBreaker", CodeBreaker.Build);
         Headless.RegisterScene("TicketMaster", TicketMaster.Build);
         Headless.RegisterScene("PowerSource", PowerSource.Build);
+        Headless.RegisterScene("GameSummary", GameSummary.Build);
+        Headless.RegisterScene("BreakScreen", BreakScreen.Build);
     }
 }
