@@ -45,7 +45,8 @@ public class Commands {
             waitUntil = Time.time + float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
             return true;
         case "key":
-            Headless.PressKey(Enum.Parse<KeyCode>(words[1], true));
+            foreach (string key in line.Split(' ', StringSplitOptions.RemoveEmptyEntries)[1..]) // pressed together
+                Headless.PressKey(Enum.Parse<KeyCode>(key, true));
             waitUntil = Time.time + 2 * Time.deltaTime; // down for a frame, then up
             return true;
         case "click":

@@ -7,7 +7,6 @@ using System;
 using GameCommon;
 using GameCommon.Animations;
 using GameCommon.Dialogs;
-using GameCommon.Minigames;
 
 [RequireComponent(typeof(SimpleAudioManager))]
 [RequireComponent(typeof(INavigationLevelAnimations))]
@@ -300,8 +299,8 @@ public class NavigationLevelController : PersonalityGameLevel {
 
         for (int i = 3; i > 0; i--) {
             countdownText.text = i.ToString();
-            yield return new WaitForSeconds(1);
             audioManager.Play(desktopCountdownSound);
+            yield return new WaitForSeconds(1);
         }
 
         countdownText.gameObject.SetActive(false);
@@ -394,7 +393,7 @@ public class NavigationLevelController : PersonalityGameLevel {
                 }
                 else {
                     audioManager.Play(slowSound);
-                    tooSlow.GetComponentInChildren<TextWrapper>().text = I18n._("msg", "Too Slow");
+                    tooSlow.GetComponentInChildren<TextWrapper>(true).text = I18n._("msg", "Too Slow");
                     tooSlow.SetActive(true);
                     DoLog(logEvents, "missed", levelId);
                     DoLog(logEvents, "incorrect", levelId);
@@ -431,7 +430,7 @@ public class NavigationLevelController : PersonalityGameLevel {
 
         if(gameStarted && !expectingPress && !pressedEarly && !correct.activeSelf && !incorrect.activeSelf) {
             audioManager.Play(slowSound);
-            tooSlow.GetComponentInChildren<TextWrapper>().text = I18n._("msg", "Too early");
+            tooSlow.GetComponentInChildren<TextWrapper>(true).text = I18n._("msg", "Too early");
             tooSlow.SetActive(true);
             pressedEarly = true;
 

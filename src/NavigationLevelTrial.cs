@@ -66,6 +66,7 @@ public class NavigationTrialFactory {
         }
 
         List<NavigationLevelTrial> introTrials = new List<NavigationLevelTrial>();
+        RandomUtils.ShuffleList(multiLineTrials);
 
         for(int i = 0; i < numIntroGoTrials; ++i) {
             for (int j = 0; j < multiLineTrials.Count; ++j) {
@@ -78,7 +79,6 @@ public class NavigationTrialFactory {
         }
 
         List<NavigationLevelTrial> repeatingIntroTrials = new List<NavigationLevelTrial>();
-        RandomUtils.ShuffleList(multiLineTrials);
         repeatingIntroTrials.AddRange(multiLineTrials.Take(numIntroSingleLine - numIntroGoTrials));
         multiLineTrials.RemoveRange(0, numIntroSingleLine - numIntroGoTrials);
 
@@ -97,7 +97,7 @@ public class NavigationTrialFactory {
             });
         }
 
-        Debug.Assert(trialList.Count == numberOfTrials, "Not enough trials generated");
+        UnityEngine.Debug.Assert(trialList.Count == numberOfTrials, "Not enough trials generated");
 
         return trialList;
     }

@@ -137,13 +137,13 @@ public class SCNavigationDesktopInstructionActions : InstructionActions {
         topFlankers.SetActive(false);
         bottomFlankers.SetActive(false);
         target.SetActive(false);
-        errorOverlay.GetComponentInChildren<TextWrapper>().text = I18n._("msg", "Too Early", false);
+        errorOverlay.GetComponentInChildren<TextWrapper>(true).text = I18n._("msg", "Too Early", false);
         errorOverlay.SetActive(true);
         break;
       }
 
       case 15: {
-        errorOverlay.GetComponentInChildren<TextWrapper>().text = I18n._("msg", "Too Slow", false);
+        errorOverlay.GetComponentInChildren<TextWrapper>(true).text = I18n._("msg", "Too Slow", false);
         break;
       }
 
@@ -160,6 +160,7 @@ public class SCNavigationDesktopInstructionActions : InstructionActions {
     StopAllCoroutines();
     errorOverlay.SetActive(false);
     leftKey.StopDemo();
+    rightKey.StopDemo();
 
     instructionController.AllowScreenTap = true;
 
@@ -202,6 +203,7 @@ public class SCNavigationDesktopInstructionActions : InstructionActions {
 
       yield return new WaitForSeconds(.4f);
       flip_direction = Random.Range(0, 2);
+      flip_distractor_direction = Random.Range(0, 2);
     }
   }
 }

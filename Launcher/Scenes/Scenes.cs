@@ -5,5 +5,6 @@ public static class Scenes {
     public static void Register() {
         Headless.RegisterScene("StartScreen", StartScreen.Build);
         Headless.RegisterScene("TitleScreen", TitleScreen.Build);
+        Headless.RegisterScene("Navigation", Navigation.Build);
     }
 }

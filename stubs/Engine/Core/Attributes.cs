@@ -27,6 +27,7 @@ namespace UnityEngine
 	public sealed class HideInInspector : Attribute { }
 
 	// Not enforced: the scene builders add what a script needs.
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
 		public RequireComponent(Type requiredComponent) { }
