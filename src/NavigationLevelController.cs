@@ -207,7 +207,6 @@ public class NavigationLevelController : PersonalityGameLevel {
 
         leftButton.interactable = false;
 
-        correctAnswers = 0;
         DisableInput();
 
 		var trialFactory = new NavigationTrialFactory(random);
@@ -262,6 +261,7 @@ public class NavigationLevelController : PersonalityGameLevel {
 
         yield return new WaitForSeconds(1);
 
+        correctAnswers = 0;
         gameStarted = true;
         yield return StartCoroutine(RunTrials(trials));
 

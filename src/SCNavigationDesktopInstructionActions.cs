@@ -143,7 +143,7 @@ public class SCNavigationDesktopInstructionActions : InstructionActions {
       }
 
       case 15: {
-        errorOverlay.GetComponentInChildren<TextWrapper>(true).text = I18n._("msg", "Too Slow", false);
+        errorOverlay.GetComponentInChildren<TextWrapper>().text = I18n._("msg", "Too Slow", false);
         break;
       }
 
