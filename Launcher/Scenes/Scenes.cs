@@ -7,6 +7,10 @@ public static class Scenes {
         Headless.RegisterScene("TitleScreen", TitleScreen.Build);
         Headless.RegisterScene("BalloonBurst", BalloonBurst.Build);
         Headless.RegisterScene("LevelSummary", LevelSummary.Build);
+        Headless.RegisterScene("FocusGroup", FocusGroup.Build);
+        Headless.RegisterScene("CodeBreaker", CodeBreaker.Build);
+        Headless.RegisterScene("TicketMaster", TicketMaster.Build);
+        Headless.RegisterScene("PowerSource", PowerSource.Build);
         Headless.RegisterScene("Navigation", Navigation.Build);
     }
 }
