@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using GameCommon;
+using GameCommon.Dialogs;
 using UnityEngine;
 using UnityEngine.UI;
 using Trial = NavigationLevelTrial.TrialTypes;
@@ -83,7 +84,7 @@ public static class Navigation {
         level.repeatPracticeDialog.messageText.text = "_(Would you like to practise again?)navmsg";
         var ready = UI.Object("Ready", root, false);
         UI.Text("Ready", ready.transform, "_(Put your fingers on the Left and Right arrow keys, and press both together to start.)navmsg");
-        level.desktopReadyDialog = ready.AddComponent<GameCommon.Dialogs.PressKeysToContinueDialog>();
+        level.desktopReadyDialog = ready.AddComponent<PressKeysToContinueDialog>();
         level.desktopReadyDialog.keys = new[] { KeyCode.LeftArrow, KeyCode.RightArrow };
     }
 
