@@ -13,5 +13,6 @@ public static class Scenes {
         Headless.RegisterScene("PowerSource", PowerSource.Build);
         Headless.RegisterScene("GameSummary", GameSummary.Build);
         Headless.RegisterScene("BreakScreen", BreakScreen.Build);
+        Headless.RegisterScene("Navigation", Navigation.Build);
     }
 }
