@@ -54,7 +54,7 @@ public class PromotionalLevelController : PersonalityGameLevel
     private const int BROCHURE_COLOUR_NUM_CORRECT = 1;
     private const int BROCHURE_COLOUR_NUM_INCORRECT = 2;
 
-    private bool allowInteraction = true;
+    private bool allowInteraction = false;
     private GameMetricsApi.IAPI api;
     private int? userResponse;
     private bool helpShowing;

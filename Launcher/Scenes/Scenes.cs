@@ -8,5 +8,6 @@ public static class Scenes {
         Headless.RegisterScene("BalloonBurst", BalloonBurst.Build);
         Headless.RegisterScene("LevelSummary", LevelSummary.Build);
         Headless.RegisterScene("FocusGroup", FocusGroup.Build);
+        Headless.RegisterScene("Promotional", Promotional.Build);
     }
 }
