@@ -14,5 +14,6 @@ public static class Scenes {
         Headless.RegisterScene("GameSummary", GameSummary.Build);
         Headless.RegisterScene("BreakScreen", BreakScreen.Build);
         Headless.RegisterScene("Navigation", Navigation.Build);
+        Headless.RegisterScene("Promotional", Promotional.Build);
     }
 }
