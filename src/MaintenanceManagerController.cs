@@ -179,8 +179,8 @@ public class MaintenanceManagerController : PersonalityGameLevel {
 		{
 			foreach (AbstractMaintenanceManagerDisplay display in displays) {
 				display.ShowCountdown(i);
-				audioManager.Play (countdownSound, 1);
 			}
+			audioManager.Play (countdownSound, 1);
 
 			yield return new WaitForSeconds(1);
 		} 

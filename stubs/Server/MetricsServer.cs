@@ -185,13 +185,13 @@ public class MetricsServer
     }
 
     // The upload with its events decoded (base64 of gzipped JSON) and the time it came.
-    static JsonObject Received(JsonObject upload)
+    JsonObject Received(JsonObject upload)
     {
         using (var gzip = new GZipStream(new MemoryStream(Convert.FromBase64String((string)upload["session_events"]["data"])), CompressionMode.Decompress))
         using (var reader = new StreamReader(gzip, Encoding.UTF8)) {
             upload["session_events"] = JsonNode.Parse(reader.ReadToEnd());
         }
-        log.WriteLine($"{key} uploads: " + string.Join(" ", upload["session_events"].AsArray()
+        log.WriteLine($"{upload["player_key"]} uploads: " + string.Join(" ", upload["session_events"].AsArray()
             .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))));
         upload["received"] = DateTime.UtcNow.ToString("o");
         return upload;
