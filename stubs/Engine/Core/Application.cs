@@ -12,8 +12,9 @@ namespace UnityEngine
 		public static string absoluteURL { get; set; } = string.Empty;
 		public static NetworkReachability internetReachability =>
 			NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
-		public static bool genuine => true;
-		public static bool genuineCheckAvailable => true;
+		// No build integrity check can be made headless: it is never passed.
+		public static bool genuine => false;
+		public static bool genuineCheckAvailable => false;
 		public static int targetFrameRate { get; set; } = -1;
 
 		public static void OpenURL(string url) => Headless.screen.WriteLine("[OpenURL] " + url);
