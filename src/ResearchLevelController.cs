@@ -87,10 +87,10 @@ public class ResearchLevelController : AptitudeGameLevel
 			LevelUtils.ReturnToTitleScreen,
 			StartCoroutine,
 			new VerbalReasoningComprehensionFactory(),
-			offset: startInfo.totalItems - startInfo.itemsRemaining,
+			itemNumber: startInfo.totalItems - startInfo.itemsRemaining,
 			totalItems: startInfo.totalItems,
 			supportEmail: SessionInfo.instance.supportEmail,
-			restartConnectivity: SCConnectivityChecker.instance.StartChecks
+			onConnectivityProblem: SCConnectivityChecker.instance.StartChecks
 		);
 
 		StartCoroutine(SequenceErrorHandler());
@@ -489,7 +489,7 @@ public class ResearchLevelController : AptitudeGameLevel
 			if (itemBuffer.itemsCompleted)
 			{
 				// otherwise wait until load has finished before marking end of level log
-				LogEndOfAptitudeLevel();
+				if (itemBuffer.itemNumber < itemBuffer.totalItems) LogEndOfAptitudeLevel();
 				break;
 			}
 		}

@@ -11,5 +11,6 @@ public static class Scenes {
         Headless.RegisterScene("CodeBreaker", CodeBreaker.Build);
         Headless.RegisterScene("TicketMaster", TicketMaster.Build);
         Headless.RegisterScene("PowerSource", PowerSource.Build);
+        Headless.RegisterScene("Research", Research.Build);
     }
 }

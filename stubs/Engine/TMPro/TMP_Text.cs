@@ -25,6 +25,19 @@ namespace TMPro
 			}
 		}
 
+		// Headless metrics: a character (rich-text tags aside) is half the font size wide and a line the font size high;
+		// each line of the text wraps at the width of its rectangle.
+		public float preferredHeight
+		{
+			get
+			{
+				int perLine = Mathf.Max(1, (int)(rectTransform.rect.width / (fontSize / 2f))), lines = 0;
+				foreach (string line in System.Text.RegularExpressions.Regex.Replace(m_text, "<[^>]*>", "").Split('\n'))
+					lines += Mathf.Max(1, Mathf.CeilToInt(line.Length / (float)perLine));
+				return lines * fontSize;
+			}
+		}
+
 		public TMP_TextInfo textInfo => m_textInfo ??= new TMP_TextInfo(m_text.Length);
 
 		// Nothing is drawn, so there is no mesh to upload the changed vertex data to.
