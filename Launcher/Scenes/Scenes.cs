@@ -16,5 +16,6 @@ public static class Scenes {
         Headless.RegisterScene("Navigation", Navigation.Build);
         Headless.RegisterScene("Promotional", Promotional.Build);
         Headless.RegisterScene("MaintenanceManager", MaintenanceManager.Build);
+        Headless.RegisterScene("Research", Research.Build);
     }
 }
