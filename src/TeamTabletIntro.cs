@@ -75,7 +75,7 @@ public class TeamTabletIntro : MonoBehaviour
         {
             t.minAlpha = 0.0f;
         }
-        foreach (float v in GameCommon.LerpUtils.LerpOverTime(fadeInTime))
+        foreach (float v in GameCommon.LerpUtils.LerpOverTime(fadeOutTime))
         {
             float newAlpha = Mathf.Lerp(1f, 0f, v);
             uiElements.GetComponent<CanvasGroup>().alpha = newAlpha;

@@ -198,8 +198,8 @@ public class TeamTabletLevelController : PersonalityGameLevel
 
             if (!confirmed)
             {
-                confirmButton.GetComponentInChildren<UIButton>().ShowPressUp();
                 confirmButton.gameObject.SetActive(true);
+                confirmButton.GetComponentInChildren<UIButton>().ShowPressUp();
             }
         }
     }
@@ -232,14 +232,14 @@ public class TeamTabletLevelController : PersonalityGameLevel
 
     private void ResetButtons()
     {
+        lowButton.gameObject.SetActive(true);
+        highButton.gameObject.SetActive(true);
+
         lowButton.GetComponentInChildren<TextWrapper>().color = defaultButtonTextColour;
         highButton.GetComponentInChildren<TextWrapper>().color = defaultButtonTextColour;
 
         lowButton.image.sprite = buttonSprite;
         highButton.image.sprite = buttonSprite;
-
-        lowButton.gameObject.SetActive(true);
-        highButton.gameObject.SetActive(true);
     }
 
     private void UpdateScoreText()
@@ -293,6 +293,24 @@ public class TeamTabletLevelController : PersonalityGameLevel
 
         for (int curTrial = 0; curTrial < numTrials; curTrial++)
         {
+            if (opponentStrategy == OpponentStrategy.Tit4Tat)
+            {
+                opponentChoice = choice ?? Choice.High;
+            }
+
+            else if (opponentStrategy == OpponentStrategy.Random)
+            {
+                opponentChoice = (Choice)UnityEngine.Random.Range(0, 2);
+            }
+
+            else if (opponentStrategy == OpponentStrategy.EqualShuffle)
+            {
+                opponentChoice = opponentMoves[0];
+                opponentMoves.RemoveAt(0);
+            }
+
+            choice = null;
+
             api.Log("new_trial", levelId, curTrial);
             if (curTrial == midGamePopup)
             {
@@ -317,8 +335,6 @@ public class TeamTabletLevelController : PersonalityGameLevel
             helpButton.interactable = false;
 
             yield return new WaitForSeconds(0.3f);
-
-            opponentChoice = opponentChoice ?? choice;
 
             opponentThoughtBubbleText.fontSize = thoughtBubbleSmallFont;
             opponentThoughtBubbleText.text = opponentChoice == Choice.High ? thoughtBubbleHighChoiceText : thoughtBubbleLowChoiceText;
@@ -402,24 +418,6 @@ public class TeamTabletLevelController : PersonalityGameLevel
 
             EnableInput();
             helpButton.interactable = true;
-
-            if (opponentStrategy == OpponentStrategy.Tit4Tat)
-            {
-                opponentChoice = choice;
-            }
-
-            else if (opponentStrategy == OpponentStrategy.Random)
-            {
-                opponentChoice = (Choice)UnityEngine.Random.Range(0, 2);
-            }
-
-            else if (opponentStrategy == OpponentStrategy.EqualShuffle)
-            {
-                opponentChoice = opponentMoves[0];
-                opponentMoves.RemoveAt(0);
-            }
-
-            choice = null;
 
             ResetButtons();
             

@@ -7,5 +7,6 @@ public static class Scenes {
         Headless.RegisterScene("TitleScreen", TitleScreen.Build);
         Headless.RegisterScene("BalloonBurst", BalloonBurst.Build);
         Headless.RegisterScene("LevelSummary", LevelSummary.Build);
+        Headless.RegisterScene("TeamTablet", TeamTablet.Build);
     }
 }
