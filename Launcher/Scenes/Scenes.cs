@@ -17,5 +17,6 @@ public static class Scenes {
         Headless.RegisterScene("Promotional", Promotional.Build);
         Headless.RegisterScene("MaintenanceManager", MaintenanceManager.Build);
         Headless.RegisterScene("Research", Research.Build);
+        Headless.RegisterScene("TeamTablet", TeamTablet.Build);
     }
 }
