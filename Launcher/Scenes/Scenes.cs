@@ -18,5 +18,6 @@ public static class Scenes {
         Headless.RegisterScene("MaintenanceManager", MaintenanceManager.Build);
         Headless.RegisterScene("Research", Research.Build);
         Headless.RegisterScene("TeamTablet", TeamTablet.Build);
+        Headless.RegisterScene("StickyNotes", StickyNotes.Build);
     }
 }
