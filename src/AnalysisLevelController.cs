@@ -517,11 +517,11 @@ public class AnalysisLevelController : AptitudeGameLevel
 
         if (backgroundSound != null)
         {
-            audioManager.PlayFancy(backgroundSound, backgroundVolume);
+            audioManager.PlayFancy(backgroundSound, backgroundVolume, true);
         }
 
         yield return StartCoroutine(CoroutineUtils.WhileAny(this,
-            AudioUtils.FadeAudioIn(audioFadeOutSec),
+            AudioUtils.FadeAudioIn(audioFadeInSec),
             screenFade.FadeIn()));
 
         if(!shouldResume)
@@ -696,7 +696,7 @@ public class AnalysisLevelController : AptitudeGameLevel
 
             if(itemBuffer.itemsCompleted)
             {
-                LogEndOfAptitudeLevel();
+                if(itemBuffer.itemNumber < itemBuffer.totalItems) LogEndOfAptitudeLevel();
 
                 break;
             }

@@ -19,7 +19,7 @@ public class AptitudeImageDownloader : MonoBehaviour
     public const string IMAGES_SUB_DIRECTORY = "aptitude_images";
     private readonly string IMAGE_FILE_PATH_FORMAT = Path.Combine("{0}", "{1}_{2}.png");
 
-    private const string WRITE_ERROR_MESSAGE = "Error writing image at: {0}, with error: ";
+    private const string WRITE_ERROR_MESSAGE = "Error writing image at: {0}, with error: {1}";
 
     public Dictionary<int, byte[]> spritesDictionary;
 

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using GameCommon;
+using GameCommon.Aptitude;
 using GameMetricsApi;
 using LitJson;
 using UnityEngine;
 
-// Reads the /session/validate replies: "levels" [{ "id", "position" in the whole plan, aptitude: "time_limit" s, "total_items" }],
+// Reads the /session/validate replies: "levels" [{ "id", "position" in the whole plan, aptitude: "time_limit" s, "total_items",
+// and for a level with chart images to download first, "charts" [{ "stem_id", "image_url" }] }],
 // "completed" [ids], "in_progress" { "id", "seconds_used", "items_remaining" } (absent when none), "support_email", "survey_url".
 public static class SessionFiller {
     private const int API_CODE_PLAYER_NOT_CREATED = 1011;
@@ -46,6 +48,13 @@ public static class SessionFiller {
             if (type == LevelType.APTITUDE) {
                 levelInfo.totalSeconds = JsonUtils.ExpectFloatProperty(level, "time_limit");
                 levelInfo.totalItems = JsonUtils.ExpectIntProperty(level, "total_items");
+                if (level.Keys.Contains("charts")) {
+                    levelInfo.precursoryItemInfo = new Dictionary<int, NumericalReasoningChart>();
+                    foreach (JsonData chart in JsonUtils.ExpectListProperty(level, "charts")) {
+                        int stemId = JsonUtils.ExpectIntProperty(chart, "stem_id");
+                        levelInfo.precursoryItemInfo[stemId] = new NumericalReasoningChart { stemId = stemId, imageUrl = JsonUtils.ExpectStringProperty(chart, "image_url") };
+                    }
+                }
             }
             positions[id] = JsonUtils.ExpectIntProperty(level, "position");
             info.levels.Add(levelInfo);

@@ -31,7 +31,7 @@ public class MetricsServer
     record Reply(int Status, int Code, string Player, JsonObject Body = null, string Note = null);
 
     readonly Settings settings;
-    readonly string stateDir;
+    readonly string dataDir, stateDir;
     readonly TextWriter log;
     readonly Dictionary<string, Func<string, HttpListenerRequest, Reply>> routes;
     readonly Dictionary<string, JsonArray> banks; // level id -> data/items/<level id>.json: [ { "item_id", "item" } ]
@@ -41,6 +41,7 @@ public class MetricsServer
     public MetricsServer(string dataDir, string stateDir, TextWriter log = null)
     {
         settings = JsonSerializer.Deserialize<Settings>(File.ReadAllText(Path.Combine(dataDir, "players.json")), Json);
+        this.dataDir = dataDir;
         this.stateDir = stateDir;
         this.log = log ?? Console.Out;
         banks = Directory.GetFiles(Path.Combine(dataDir, "items"), "*.json")
@@ -83,6 +84,12 @@ public class MetricsServer
         HttpListenerRequest request = context.Request;
         string path = request.Url.AbsolutePath.TrimEnd('/') + "/";
         string prefix = GameTypes.Keys.FirstOrDefault(path.StartsWith);
+        string chart = Path.Combine(dataDir, request.Url.AbsolutePath["/metrics/".Length..]);
+        if (path.StartsWith("/metrics/charts/") && File.Exists(chart)) {
+            Send(context, 200, "image/png", File.ReadAllBytes(chart));
+            log.WriteLine($"{request.HttpMethod} {request.Url.AbsolutePath} - 200");
+            return;
+        }
         Reply reply;
         try {
             reply = prefix != null && routes.TryGetValue(request.HttpMethod + " " + path[prefix.Length..].TrimEnd('/'), out var route)
@@ -94,11 +101,15 @@ public class MetricsServer
         log.WriteLine($"{request.HttpMethod} {request.Url.AbsolutePath} {reply.Player ?? "-"} {reply.Code}{reply.Note}");
         JsonObject body = reply.Body ?? new JsonObject();
         body["code"] = reply.Code;
-        byte[] bytes = Encoding.UTF8.GetBytes(body.ToJsonString());
+        context.Response.Headers["X-AS-Api-Code"] = reply.Code.ToString();
+        Send(context, reply.Status, "application/json", Encoding.UTF8.GetBytes(body.ToJsonString()));
+    }
+
+    static void Send(HttpListenerContext context, int status, string contentType, byte[] bytes)
+    {
         HttpListenerResponse response = context.Response;
-        response.StatusCode = reply.Status;
-        response.ContentType = "application/json";
-        response.Headers["X-AS-Api-Code"] = reply.Code.ToString();
+        response.StatusCode = status;
+        response.ContentType = contentType;
         response.ContentLength64 = bytes.Length;
         response.OutputStream.Write(bytes);
         response.Close();
@@ -139,7 +150,7 @@ public class MetricsServer
         var body = new JsonObject {
             ["session_key"] = (string)session["session_key"],
             ["server_time"] = DateTime.UtcNow.ToString("o"),
-            ["levels"] = new JsonArray(plan.Select(l => Position(JsonSerializer.SerializeToNode(l, Json), player.Levels.IndexOf(l))).ToArray()),
+            ["levels"] = new JsonArray(plan.Select(l => Charts(Position(JsonSerializer.SerializeToNode(l, Json), player.Levels.IndexOf(l)))).ToArray()),
             ["completed"] = new JsonArray(plan.Where(l => completed.Contains(l.Id)).Select(l => JsonValue.Create(l.Id)).ToArray()),
         };
         if (player.SupportEmail != null) {
@@ -164,6 +175,17 @@ public class MetricsServer
     static JsonNode Position(JsonNode level, int position)
     {
         level["position"] = position;
+        return level;
+    }
+
+    // The chart images of a level's items, data/charts/<level id>/<stem id>.png, which the game downloads before the level.
+    JsonNode Charts(JsonNode level)
+    {
+        string dir = Path.Combine(dataDir, "charts", (string)level["id"]);
+        if (Directory.Exists(dir)) {
+            level["charts"] = new JsonArray(Directory.GetFiles(dir, "*.png").Order().Select(f => new JsonObject {
+                ["stem_id"] = int.Parse(Path.GetFileNameWithoutExtension(f)), ["image_url"] = $"/charts/{level["id"]}/{Path.GetFileName(f)}" }).ToArray());
+        }
         return level;
     }
 
