@@ -15,5 +15,6 @@ public static class Scenes {
         Headless.RegisterScene("BreakScreen", BreakScreen.Build);
         Headless.RegisterScene("Navigation", Navigation.Build);
         Headless.RegisterScene("StickyNotes", StickyNotes.Build);
+        Headless.RegisterScene("Research", Research.Build);
     }
 }
