@@ -409,7 +409,7 @@ public class AnalysisLevelController : AptitudeGameLevel
             if(i < answerOptions.Count)
             {
                 answerButtons[i].SetActive(true);
-                answerButtons[i].GetComponentInChildren<TextWrapper>().text = answerOptions[i];
+                answerButtons[i].GetComponentInChildren<TextWrapper>(true).text = answerOptions[i];
             }
             else
             {

@@ -16,5 +16,6 @@ public static class Scenes {
         Headless.RegisterScene("Navigation", Navigation.Build);
         Headless.RegisterScene("StickyNotes", StickyNotes.Build);
         Headless.RegisterScene("Research", Research.Build);
+        Headless.RegisterScene("Analysis", Analysis.Build);
     }
 }

@@ -1,0 +1,90 @@
+// The Analysis scene: its charts are downloaded first (MessageOK starts it); then a question on each chart: click Answer, then
+// one of its options (Option1 to Option6), then Confirm (Cancel closes the list). Two practice questions, with their answers
+// explained, come first.
+using System.Linq;
+using GameCommon;
+using GameCommon.Aptitude;
+using GameCommon.Dialogs;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Analysis {
+    public static void Build() {
+        var level = Level.Root<AnalysisLevelController>("Analysis");
+        var root = level.transform;
+        level.backgroundSound = UI.Clip("analysis_bgm");
+        level.backgroundVolume = 0.5f;
+        level.audioManager = UI.AudioManager(root);
+        level.screenFade = UI.ScreenFade(root);
+        level.sceneLoadingIndicator = Level.PleaseWait(root);
+        level.itemLoadingIndicator = UI.Add<Image>("ItemLoading", root, false).gameObject;
+        level.instructionsBackground = new[] { UI.Add<UIDimmable>("Background", root) };
+        var gui = UI.Add<UIDimmable>("Gui", root);
+        level.instructionsGui = new[] { gui };
+
+        level.imageDownloadProgress = Bar("DownloadBar", root, false);
+        UI.Text("Downloaded", level.imageDownloadProgress.transform).gameObject.AddComponent<Percent>().bar = level.imageDownloadProgress;
+        level.chartImage = UI.Add<Image>("Chart", gui.transform);
+        level.questionText = UI.Text("Question", gui.transform);
+        level.itemNumberText = UI.Text("QuestionNumber", gui.transform);
+        level.itemNumberProgress = Bar("QuestionBar", level.itemNumberText.transform);
+        level.timerText = UI.Text("Timer", gui.transform);
+        level.timerProgress = Bar("TimerBar", level.timerText.transform);
+        level.timerAnim = level.timerText.gameObject.AddComponent<UIAlphaThrob>();
+        level.timerAnim.frequency = 2f;
+        level.timerAnim.minAlpha = 0.3f;
+        level.timerAnim.enabled = false;
+
+        var modal = level.answerModal = UI.Add<Modal>("AnswerModal", gui.transform);
+        modal.trigger = UI.Button("Answer", modal.transform, "_(Choose an answer)btn");
+        modal.modalWindow = UI.Object("AnswerList", modal.transform, false);
+        modal.dropdownOptions = Enumerable.Range(1, 6).Select(i => UI.Button("Option" + i, modal.modalWindow.transform, string.Empty)).ToArray();
+        level.answerButtons = modal.dropdownOptions.Select(option => option.gameObject).ToArray();
+        foreach (var option in level.answerButtons) option.AddComponent<UIButton>();
+        level.confirmButton = modal.confirm = UI.Button("Confirm", modal.modalWindow.transform, "_(Confirm)btn");
+        modal.cancel = UI.Button("Cancel", modal.modalWindow.transform, "_(Cancel)btn");
+
+        level.messageDialog = UI.MessageDialog("Message", root);
+        level.startPracticeDialog = UI.MessageDialog("PracticeStart", root,
+            "_(Now try two practice questions. They have no time limit.)lbl", "_(Start)btn");
+        level.repeatPracticeDialog = UI.YesNoDialog("RepeatPractice", root, "RepeatYes", "_(Yes)btn", "RepeatNo", "_(No)btn");
+        level.repeatPracticeDialog.messageText.text = "_(Would you like to see the instructions and practise again?)lbl";
+
+        level.desktopInstructions = Level.Instructions<Pages>(root, "desktop").GetComponent<InstructionController>();
+        level.helpButton = Level.Help(gui.transform, level.desktopInstructions, null, level.OnHelpStarted, level.OnHelpFinished).button;
+        level.practiceQuestions = new[] {
+            Practice(1, "Which region sold the most in 2020?", new[] { "North", "South", "East", "West" }, root),
+            Practice(2, "How many visitors did the museum have in June?", new[] { "1,000", "1,500", "2,000", "2,500" }, root),
+        };
+    }
+
+    static ProgressIndicator Bar(string name, Transform parent, bool active = true) {
+        var bar = UI.Add<ProgressIndicator>(name, parent, active);
+        bar.fill = bar.gameObject.AddComponent<Image>();
+        return bar;
+    }
+
+    // A practice question on the placeholder chart practice<stem id>, its answer explained by the pages practice<stem id>.
+    static AnalysisExampleQuestion Practice(int stemId, string question, string[] options, Transform root) {
+        var answer = Level.Instructions<Pages>(root, "practice" + stemId).GetComponent<InstructionController>();
+        return new AnalysisExampleQuestion {
+            item = new NumericalReasoningChartQuestion { stemId = stemId, questionText = question, options = options.ToList() },
+            chartImage = new Sprite { name = "practice" + stemId },
+            answerDesktopInstructions = answer, answerMobileInstructions = answer,
+        };
+    }
+
+    // The level's instruction pages only show their text, in which {0} is the emphasis colour.
+    class Pages : InstructionActions {
+        public override void Setup() { }
+        public override void DoInstruction(int x, InstructionBox instructionBox) => instructionBox.FormatText(emphasisColour);
+        public override void CleanUp() { }
+    }
+
+    // The headless screen's picture of the download bar: the share of the charts downloaded.
+    class Percent : MonoBehaviour {
+        public ProgressIndicator bar;
+
+        void LateUpdate() => GetComponent<TextWrapper>().text = Mathf.RoundToInt(bar.progress * 100) + "%";
+    }
+}

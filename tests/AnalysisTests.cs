@@ -1,0 +1,68 @@
+// Issue 17: the Analysis level through the launcher's scene builder, against the server stand-in, and its chart image cache.
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+public class AnalysisTests {
+    static readonly string Charts = Path.Combine(AppContext.BaseDirectory, "data", "charts", "analysis");
+
+    static IEnumerable<string> Answer(int option, int explanationPages = 0) =>
+        new[] { "click Answer", $"click Option{option + 1}", "click Confirm" }.Concat(Enumerable.Repeat("click Next", explanationPages));
+
+    // Logged in as chartplayer: the level's notice that charts are to be downloaded.
+    static GameRun Level() {
+        var game = new GameRun("TitleScreen");
+        game.PlayUntilScene("Analysis", "click Play", "type Username chartplayer", "click Submit", "click Accept", "click InstructionsOK", "click HonestyOK");
+        return game;
+    }
+
+    static string Cached(GameRun game, int stemId) => Path.Combine(game.dataFolder, "aptitude_images", $"analysis_{stemId}.png");
+
+    [Fact]
+    public void ChartsAreDownloadedThenPracticeThenEachQuestionIsAnswered() {
+        var game = Level();
+        game.Play(0, Enumerable.Repeat("click Next", 6).Prepend("click MessageOK").Append("click PracticeStartOK")
+            .Concat(Answer(2, 1)).Concat(Answer(2, 1)).Append("click RepeatNo").Concat(Answer(0)).Append("click Answer").ToArray());
+        var chart = UnityEngine.Object.FindObjectOfType<AnalysisLevelController>().chartImage.sprite.bounds.size;
+        Assert.Equal((3.55f, 1.22f), (chart.x, chart.y));
+        game.Play(0, Enumerable.Range(1, 5).SelectMany(i => Answer(i).Skip(i == 1 ? 1 : 0)).ToArray());
+        game.PlayUntilScene("LevelSummary");
+        game.Play(3);
+
+        Assert.All(new[] { 1, 2 }, stemId => Assert.Equal(File.ReadAllBytes(Path.Combine(Charts, $"{stemId}.png")), File.ReadAllBytes(Cached(game, stemId))));
+        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "chartplayer", "aptitude.json")));
+        Assert.Equal("{\"401\":\"0\",\"402\":\"1\",\"403\":\"2\",\"404\":\"3\",\"405\":\"4\",\"406\":\"5\"}",
+            state["levels"]["analysis"]["answers"].ToJsonString());
+        string events = string.Join(" ", state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
+            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))
+            .SkipWhile(e => e != "practicestart").Where(e => !e.Contains("instruction=") && !e.StartsWith("comm") && !e.StartsWith("metrics")));
+        Assert.Equal("practicestart" + string.Concat(Enumerable.Repeat(" practice_item answer_menu_open answer_pressed=2 ok_pressed answer_menu_closed practice_response=2", 2))
+            + " practicefinished repeat_instructions_no timer_started" + string.Concat(Enumerable.Range(0, 6).Select(i =>
+                $" item={401 + i} answer_menu_open answer_pressed={i} ok_pressed answer_menu_closed item_response={i}"))
+            + " end gameend items_complete timer_stopped level_score=1000 game_score=1000", events);
+        string screen = game.screen.ToString();
+        Assert.Contains("[Downloaded] 50%\n", screen);
+        Assert.Contains("[Question] What share of the year's visitors came in the summer months (June to August)?\n", screen);
+        Assert.Contains("[Option1] 20%\n[Option2] 25%\n[Option3] 30%\n[Option4] 35%\n[Option5] 40%\n[Option6] 45%\n", screen);
+        Assert.Contains("[ScoreNames] • Task Complete\n", screen);
+    }
+
+    // A valid chart in the cache is used as it is; a broken one is fetched again, once the server is back.
+    [Fact]
+    public void CachedChartsAreUsedAndABrokenOneIsFetchedAgainWhenTheServerIsBack() {
+        var game = Level();
+        byte[] kept = File.ReadAllBytes(Path.Combine(Charts, "2.png"));
+        Directory.CreateDirectory(Path.GetDirectoryName(Cached(game, 1)));
+        File.WriteAllBytes(Cached(game, 1), kept);
+        File.WriteAllText(Cached(game, 2), "broken");
+        GameRun.StopServer();
+        game.Play(2, "click MessageOK");
+        Assert.EndsWith("[LevelError] Please check your internet connection\n[LevelErrorOK] OK\n", game.screen.ToString());
+        GameRun.RestartServer();
+        game.Play(2, "click LevelErrorOK");
+
+        Assert.Contains("[Instructions] Your next task is in the analysis department.", game.screen.ToString());
+        Assert.Equal(kept, UnityEngine.Object.FindObjectOfType<AptitudeImageDownloader>().spritesDictionary[1]);
+        Assert.Equal(kept, File.ReadAllBytes(Cached(game, 2)));
+    }
+}
