@@ -19,5 +19,6 @@ public static class Scenes {
         Headless.RegisterScene("Research", Research.Build);
         Headless.RegisterScene("TeamTablet", TeamTablet.Build);
         Headless.RegisterScene("StickyNotes", StickyNotes.Build);
+        Headless.RegisterScene("Analysis", Analysis.Build);
     }
 }
