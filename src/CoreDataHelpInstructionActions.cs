@@ -45,7 +45,8 @@ public class CoreDataHelpInstructionActions : InstructionActions {
   }
 
   public override void CleanUp() {
-
+    confirmation.SetActive(false);
+    keypad.SetActive(true);
   }
 
   private void SetKeypadEnabled(bool enabled) {

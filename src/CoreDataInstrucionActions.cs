@@ -83,8 +83,10 @@ public class CoreDataInstrucionActions : InstructionActions
 
 		foreach (var button in keypad.GetComponentsInChildren<Button>())
 			button.enabled = true;
-		foreach (var button in keypad.GetComponentsInChildren<Button>())
+		foreach (var button in confirmation.GetComponentsInChildren<Button>())
 			button.enabled = true;
+		keypad.SetActive(true);
+		confirmation.SetActive(false);
 
 		SetKeypadEnabled(true);
 	}

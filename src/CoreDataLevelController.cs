@@ -82,13 +82,13 @@ public class CoreDataLevelController : AptitudeGameLevel
 			api: api,
 			levelId: levelId,
 			errorShower: ShowError,
-			returnToTitleScreen: LevelUtils.ReturnToTitleScreen,
-			parentcoroutine: StartCoroutine,
+			titleScreenReturner: LevelUtils.ReturnToTitleScreen,
+			coroutineStarter: StartCoroutine,
 			itemFactory: new NumeracySequenceFactory(),
-			startIndex: startInfo.totalItems - startInfo.itemsRemaining,
-			maxItems: startInfo.totalItems,
+			itemNumber: startInfo.totalItems - startInfo.itemsRemaining,
+			totalItems: startInfo.totalItems,
 			supportEmail: SessionInfo.instance.supportEmail,
-			switchToNextServer: SCConnectivityChecker.instance.StartChecks
+			onConnectivityProblem: SCConnectivityChecker.instance.StartChecks
 		);
 
 		StartCoroutine(SequenceErrorHandler());
@@ -559,11 +559,6 @@ public class CoreDataLevelController : AptitudeGameLevel
 			itemBuffer.Answer(userResponse.Value);
 
 			yield return StartCoroutine(ItemOut());
-
-			if (itemBuffer.isLastItem)
-			{
-				LogEndOfAptitudeLevel();
-			}
 
 			yield return StartCoroutine(WithLoadingIndicator(itemBuffer.Advance()));
 

@@ -10,5 +10,6 @@ public static class Scenes {
         Headless.RegisterScene("FocusGroup", FocusGroup.Build);
         Headless.RegisterScene("CodeBreaker", CodeBreaker.Build);
         Headless.RegisterScene("TicketMaster", TicketMaster.Build);
+        Headless.RegisterScene("CoreData", CoreData.Build);
     }
 }
