@@ -20,5 +20,6 @@ public static class Scenes {
         Headless.RegisterScene("TeamTablet", TeamTablet.Build);
         Headless.RegisterScene("StickyNotes", StickyNotes.Build);
         Headless.RegisterScene("Analysis", Analysis.Build);
+        Headless.RegisterScene("CoreData", CoreData.Build);
     }
 }
