@@ -22,14 +22,14 @@ public static class Analysis {
         var gui = UI.Add<UIDimmable>("Gui", root);
         level.instructionsGui = new[] { gui };
 
-        level.imageDownloadProgress = Bar("DownloadBar", root, false);
+        level.imageDownloadProgress = Level.ProgressBar("DownloadBar", root, false);
         UI.Text("Downloaded", level.imageDownloadProgress.transform).gameObject.AddComponent<Percent>().bar = level.imageDownloadProgress;
         level.chartImage = UI.Add<Image>("Chart", gui.transform);
         level.questionText = UI.Text("Question", gui.transform);
         level.itemNumberText = UI.Text("QuestionNumber", gui.transform);
-        level.itemNumberProgress = Bar("QuestionBar", level.itemNumberText.transform);
+        level.itemNumberProgress = Level.ProgressBar("QuestionBar", level.itemNumberText.transform);
         level.timerText = UI.Text("Timer", gui.transform);
-        level.timerProgress = Bar("TimerBar", level.timerText.transform);
+        level.timerProgress = Level.ProgressBar("TimerBar", level.timerText.transform);
         level.timerAnim = level.timerText.gameObject.AddComponent<UIAlphaThrob>();
         level.timerAnim.frequency = 2f;
         level.timerAnim.minAlpha = 0.3f;
@@ -50,7 +50,7 @@ public static class Analysis {
         level.repeatPracticeDialog = UI.YesNoDialog("RepeatPractice", root, "RepeatYes", "_(Yes)btn", "RepeatNo", "_(No)btn");
         level.repeatPracticeDialog.messageText.text = "_(Would you like to see the instructions and practise again?)lbl";
 
-        level.desktopInstructions = Level.Instructions<Pages>(root, "desktop").GetComponent<InstructionController>();
+        level.desktopInstructions = Level.Instructions<Level.TextPages>(root, "desktop").GetComponent<InstructionController>();
         level.helpButton = Level.Help(gui.transform, level.desktopInstructions, null, level.OnHelpStarted, level.OnHelpFinished).button;
         level.practiceQuestions = new[] {
             Practice(1, "Which region sold the most in 2020?", new[] { "North", "South", "East", "West" }, root),
@@ -58,15 +58,9 @@ public static class Analysis {
         };
     }
 
-    static ProgressIndicator Bar(string name, Transform parent, bool active = true) {
-        var bar = UI.Add<ProgressIndicator>(name, parent, active);
-        bar.fill = bar.gameObject.AddComponent<Image>();
-        return bar;
-    }
-
     // A practice question on the placeholder chart practice<stem id>, its answer explained by the pages practice<stem id>.
     static AnalysisExampleQuestion Practice(int stemId, string question, string[] options, Transform root) {
-        var answer = Level.Instructions<Pages>(root, "practice" + stemId).GetComponent<InstructionController>();
+        var answer = Level.Instructions<Level.TextPages>(root, "practice" + stemId).GetComponent<InstructionController>();
         return new AnalysisExampleQuestion {
             item = new NumericalReasoningChartQuestion { stemId = stemId, questionText = question, options = options.ToList() },
             chartImage = new Sprite { name = "practice" + stemId },
@@ -75,12 +69,6 @@ public static class Analysis {
     }
 
     // The level's instruction pages only show their text, in which {0} is the emphasis colour.
-    class Pages : InstructionActions {
-        public override void Setup() { }
-        public override void DoInstruction(int x, InstructionBox instructionBox) => instructionBox.FormatText(emphasisColour);
-        public override void CleanUp() { }
-    }
-
     // The headless screen's picture of the download bar: the share of the charts downloaded.
     class Percent : MonoBehaviour {
         public ProgressIndicator bar;

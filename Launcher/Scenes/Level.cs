@@ -70,4 +70,19 @@ public static class Level {
         UI.Text(keyCode + "Key", key.transform, hint);
         return key;
     }
+
+    // A ProgressIndicator "<name>" with its fill image.
+    public static ProgressIndicator ProgressBar(string name, Transform parent, bool active = true) {
+        var bar = UI.Add<ProgressIndicator>(name, parent, active);
+        bar.fill = bar.gameObject.AddComponent<Image>();
+        return bar;
+    }
+
+    // The actions of pages that are text only (the levels that have no InstructionActions of their own):
+    // they fill the pages' <color={0}> tags with the emphasis colour.
+    public class TextPages : InstructionActions {
+        public override void Setup() { }
+        public override void DoInstruction(int x, InstructionBox instructionBox) => instructionBox.FormatText(emphasisColour);
+        public override void CleanUp() { }
+    }
 }

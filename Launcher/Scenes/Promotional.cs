@@ -62,18 +62,11 @@ public static class Promotional {
         stamp.indicator = indicator;
         stamp.brochures = level.brochures;
 
-        var actions = Level.Instructions<TextOnly>(root, "desktop");
+        var actions = Level.Instructions<Level.TextPages>(root, "desktop");
         level.desktopInstructionController = actions.GetComponent<InstructionController>();
         level.helpButton = Level.Help(root, level.desktopInstructionController, null, level.HelpStarted, level.HelpEnded);
         level.helpButton.gameObject.SetActive(false);
         Level.Mute(root);
-    }
-
-    // The level has no instruction actions of its own: its pages are text only.
-    class TextOnly : InstructionActions {
-        public override void Setup() { }
-        public override void DoInstruction(int x, InstructionBox instructionBox) { }
-        public override void CleanUp() { }
     }
 
     // The headless screen's picture of the stamp: "<stamp> <brochure>", e.g. "include Brochure2", or "wrong <brochure>" for

@@ -30,9 +30,9 @@ public static class Research {
         level.passage = Passage(gui.transform);
         level.questionText = UI.Text("Statement", gui.transform);
         level.itemNumberText = UI.Text("StatementNumber", gui.transform);
-        level.itemNumberProgress = Bar("StatementBar", level.itemNumberText.transform);
+        level.itemNumberProgress = Level.ProgressBar("StatementBar", level.itemNumberText.transform);
         level.timerText = UI.Text("Timer", gui.transform);
-        level.timerProgress = Bar("TimerBar", level.timerText.transform);
+        level.timerProgress = Level.ProgressBar("TimerBar", level.timerText.transform);
         level.timerAnim = level.timerText.gameObject.AddComponent<UIAlphaThrob>();
         level.timerAnim.frequency = 2f;
         level.timerAnim.minAlpha = 0.3f;
@@ -121,12 +121,6 @@ public static class Research {
         var button = UI.Button(name, passage.transform, label, onClick).gameObject;
         button.AddComponent<UIDimmable>();
         return button.AddComponent<UIButton>();
-    }
-
-    static ProgressIndicator Bar(string name, Transform parent) {
-        var bar = UI.Add<ProgressIndicator>(name, parent);
-        bar.fill = bar.gameObject.AddComponent<Image>();
-        return bar;
     }
 
     static Button Option(string name, Modal modal) {
