@@ -1,5 +1,4 @@
 // Issue 17: the Analysis level through the launcher's scene builder, against the server stand-in, and its chart image cache.
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -12,7 +11,7 @@ public class AnalysisTests {
     // Logged in as chartplayer: the level's notice that charts are to be downloaded.
     static GameRun Level() {
         var game = new GameRun("TitleScreen");
-        game.PlayUntilScene("Analysis", "click Play", "type Username chartplayer", "click Submit", "click Accept", "click InstructionsOK", "click HonestyOK");
+        game.PlayUntilScene("Analysis", GameRun.Login("chartplayer"));
         return game;
     }
 
@@ -30,12 +29,9 @@ public class AnalysisTests {
         game.Play(3);
 
         Assert.All(new[] { 1, 2 }, stemId => Assert.Equal(File.ReadAllBytes(Path.Combine(Charts, $"{stemId}.png")), File.ReadAllBytes(Cached(game, stemId))));
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "chartplayer", "aptitude.json")));
         Assert.Equal("{\"401\":\"0\",\"402\":\"1\",\"403\":\"2\",\"404\":\"3\",\"405\":\"4\",\"406\":\"5\"}",
-            state["levels"]["analysis"]["answers"].ToJsonString());
-        string events = string.Join(" ", state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))
-            .SkipWhile(e => e != "practicestart").Where(e => !e.Contains("instruction=") && !e.StartsWith("comm") && !e.StartsWith("metrics")));
+            GameRun.State("chartplayer", "aptitude")["levels"]["analysis"]["answers"].ToJsonString());
+        string events = string.Join(" ", GameRun.Uploaded("chartplayer", "aptitude", "practicestart"));
         Assert.Equal("practicestart" + string.Concat(Enumerable.Repeat(" practice_item answer_menu_open answer_pressed=2 ok_pressed answer_menu_closed practice_response=2", 2))
             + " practicefinished repeat_instructions_no timer_started" + string.Concat(Enumerable.Range(0, 6).Select(i =>
                 $" item={401 + i} answer_menu_open answer_pressed={i} ok_pressed answer_menu_closed item_response={i}"))

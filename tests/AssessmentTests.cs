@@ -1,5 +1,4 @@
 // Issue 5: the game summary, the break screen, a failed upload sent at the next login, and a resumed assessment.
-using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -11,7 +10,7 @@ public class AssessmentTests {
     static GameRun FiveBalloons(string player) {
         var game = new GameRun("TitleScreen");
         Headless.RegisterScene("StickyNotes", () => new GameObject("NextLevel"));
-        game.PlayUntilScene("BalloonBurst", "click Play", "type Username " + player, "click Submit", "click Accept", "click InstructionsOK", "click HonestyOK");
+        game.PlayUntilScene("BalloonBurst", GameRun.Login(player));
         game.Play(0, Enumerable.Repeat("click Next", 11).Concat(Enumerable.Repeat(new[] { "wait 2", "key Space", "wait 0.5", "key Return" }, 5).SelectMany(c => c)).ToArray());
         return game;
     }
@@ -20,11 +19,6 @@ public class AssessmentTests {
         var game = FiveBalloons(player);
         game.PlayUntilScene("LevelSummary", "wait 2", "key Space", "wait 0.5", "key Return");
         return game;
-    }
-
-    static string[] Uploaded(string player) {
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, player, "personality.json")));
-        return state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray()).Select(e => (string)e["event"]).ToArray();
     }
 
     [Fact]
@@ -36,10 +30,9 @@ public class AssessmentTests {
         Assert.Contains("[ThankYou] That's all the tasks done. Thank you for your hard work today! - Galvofen", screen);
         Assert.Contains("[Score] 509", screen);
         Assert.Contains("[OpenURL] http://localhost:8000/survey", screen);
-        Assert.Equal(new[] { "end", "level_score", "game_score", "continue_pressed", "gameend" },
-            Uploaded("oneplayer").Where(e => !e.StartsWith("metrics_server") && !e.StartsWith("comm_req")).TakeLast(5));
+        Assert.EndsWith("end level_score=509 game_score=509 continue_pressed gameend", string.Join(" ", GameRun.Uploaded("oneplayer", "personality")));
         Assert.Null(SCSavedLogin.Load(game.dataFolder));
-        game.Play(1, "click Play", "type Username oneplayer", "click Submit");
+        game.Play(1, GameRun.Login("oneplayer").Take(4).ToArray());
         Assert.Contains("[LoginError] You have already taken this assessment!", game.screen.ToString());
     }
 
@@ -60,12 +53,12 @@ public class AssessmentTests {
         Assert.Single(Directory.GetFiles(first.dataFolder, "unsent_session_*"));
 
         var game = new GameRun("TitleScreen", first.dataFolder, newServerState: false);
-        game.Play(1, "click Play");
+        game.Play(1, "click Play", "click WelcomeOK");
         Assert.Contains("[LoginError] Please check your internet connection", game.screen.ToString());
         GameRun.RestartServer();
         game.Play(1, "click LoginErrorOK");
         Assert.Contains("[SavedLogin] You have a saved assessment", game.screen.ToString());
-        Assert.Contains("end", Uploaded("oneplayer"));
+        Assert.Contains("end", GameRun.Uploaded("oneplayer", "personality"));
         Assert.Empty(Directory.GetFiles(first.dataFolder, "unsent_session_*"));
         game.PlayUntilScene("GameSummary", "click Resume"); // its only level done, the game summary is still to come
         Assert.Equal("GameSummary", SceneManager.GetActiveScene().name);
@@ -76,7 +69,7 @@ public class AssessmentTests {
     public void LoggingInAgainGoesOnWhereTheAssessmentWasLeft() {
         var game = Level("breakplayer");
         game.PlayUntilScene("TitleScreen", "click Continue", "wait 3", "click Title");
-        game.PlayUntilScene("StickyNotes", "click Play", "click Resume");
+        game.PlayUntilScene("StickyNotes", GameRun.Resume);
         Assert.Contains(BREAK, game.screen.ToString());
         Assert.Equal("StickyNotes", SceneManager.GetActiveScene().name);
     }

@@ -1,29 +1,20 @@
 // Issue 4: the BalloonBurst level and the level summary, through the launcher's scene builders, against the server stand-in.
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 public class BalloonBurstTests {
-    static readonly string[] LOGIN = { "click Play", "type Username newplayer", "click Submit", "click Accept", "click InstructionsOK", "click HonestyOK" };
-
     // Logged in as newplayer (balloonburst, then codebreaker) and through the level's 11 instruction pages.
     static GameRun Level() {
         var game = new GameRun("TitleScreen");
         Headless.RegisterScene("CodeBreaker", () => new GameObject("NextLevel"));
-        game.PlayUntilScene("BalloonBurst", LOGIN);
+        game.PlayUntilScene("BalloonBurst", GameRun.Login("newplayer"));
         game.Play(0, Enumerable.Repeat("click Next", 11).ToArray());
         return game;
     }
 
-    // The level's uploaded events, "event" or "event=value", instructions left out.
-    static string[] Uploaded() {
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "newplayer", "personality.json")));
-        return state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))
-            .SkipWhile(e => e != "start").Where(e => !e.Contains("instruction")).ToArray();
-    }
+    static string[] Uploaded() => GameRun.Uploaded("newplayer", "personality");
 
     [Fact]
     public void BankingEachBalloonAfterOnePumpScoresTheBankedMoney() {

@@ -1,5 +1,4 @@
 // Issue 6: the CodeBreaker level, through the launcher's scene builder, against the server stand-in.
-using System.Text.Json.Nodes;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -7,7 +6,7 @@ public class CodeBreakerTests {
     // Logged in as lockpicker (codebreaker, then balloonburst) and through the level's 9 instruction pages (Space at the 3rd).
     static GameRun Level() {
         var game = new GameRun("TitleScreen");
-        game.PlayUntilScene("CodeBreaker", "click Play", "type Username lockpicker", "click Submit", "click Accept", "click InstructionsOK", "click HonestyOK");
+        game.PlayUntilScene("CodeBreaker", GameRun.Login("lockpicker"));
         game.Play(0, "click Next", "click Next", "key Space", "click Next", "click Next", "click Next", "click Next", "click Next", "click Next");
         return game;
     }
@@ -17,12 +16,7 @@ public class CodeBreakerTests {
     static string[] Hits(int digits) =>
         Enumerable.Range(0, digits).SelectMany(i => new[] { i == 0 ? "wait 0.6" : i % 5 == 0 ? "wait 2.6" : "wait 1.1", "key Space" }).ToArray();
 
-    static string Uploaded() {
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "lockpicker", "personality.json")));
-        return string.Join(" ", state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))
-            .SkipWhile(e => e != "start").Where(e => !e.Contains("instruction")));
-    }
+    static string Uploaded() => string.Join(" ", GameRun.Uploaded("lockpicker", "personality"));
 
     [Fact]
     public void HittingEveryDigitOpensAllLocks() {

@@ -1,5 +1,4 @@
 // Issue 16: the CoreData level, through the launcher's scene builder, against the server stand-in; and its keypad's rules.
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -7,7 +6,7 @@ public class CoreDataTests {
     // Logged in as coreplayer (coredata, then stickynotes) and through the intro's 2 pages and the instructions' 15.
     static GameRun Level() {
         var game = new GameRun("TitleScreen");
-        game.PlayUntilScene("CoreData", "click Play", "type Username coreplayer", "click Submit", "click Accept", "click InstructionsOK", "click HonestyOK");
+        game.PlayUntilScene("CoreData", GameRun.Login("coreplayer"));
         game.Play(0, Enumerable.Repeat("click Next", 17).ToArray());
         return game;
     }
@@ -22,14 +21,8 @@ public class CoreDataTests {
     static string[] Type(string number) =>
         number.Select(c => c == '-' ? "key Minus" : "key Alpha" + c).Concat(new[] { "key Return", "wait 0.6", "key Return" }).ToArray();
 
-    static JsonNode State() => JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "coreplayer", "aptitude.json")));
-
-    // The level's uploaded events from the timer's start, "event" or "event=value", instructions and connection checks left out.
-    static string Uploaded() {
-        return string.Join(" ", State()["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"])).SkipWhile(e => e != "timer_started")
-            .Where(e => !e.Contains("instruction") && !e.StartsWith("comm") && !e.StartsWith("metrics")));
-    }
+    // The level's uploaded events from the timer's start.
+    static string Uploaded() => string.Join(" ", GameRun.Uploaded("coreplayer", "aptitude", "timer_started"));
 
     [Fact]
     public void AnsweringEverySequenceCompletesTheLevel() {
@@ -56,7 +49,7 @@ public class CoreDataTests {
             + Plain(204, "36") + Plain(205, "-2") + Plain(206, "8") + Plain(207, "2") + Plain(208, "48")
             + "end items_complete timer_stopped level_score=1000 game_score=1000", Uploaded());
         Assert.Equal("{\"201\":\"12\",\"202\":\"32\",\"203\":\"30\",\"204\":\"36\",\"205\":\"-2\",\"206\":\"8\",\"207\":\"2\",\"208\":\"48\"}",
-            State()["levels"]["coredata"]["answers"].ToJsonString());
+            GameRun.State("coreplayer", "aptitude")["levels"]["coredata"]["answers"].ToJsonString());
         string screen = game.screen.ToString();
         Assert.Contains("[Number1] 50\n[Number2] 45\n[Number3] 40\n[Number4] 35\n[Number5] ?\n[Number6] 25\n", screen);
         Assert.Contains("[ScoreNames] • Task Complete\n", screen);

@@ -1,5 +1,4 @@
 // Issue 7: the FocusGroup level through the launcher's scene builder, against the server stand-in.
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,18 +8,15 @@ public class FocusGroupTests {
     [Fact]
     public void EachFaceIsAnsweredByAnEmotionButton() {
         var game = new GameRun("TitleScreen");
-        game.PlayUntilScene("FocusGroup", "click Play", "type Username focusplayer", "click Submit", "click Accept",
-            "click InstructionsOK", "click HonestyOK");
+        game.PlayUntilScene("FocusGroup", GameRun.Login("focusplayer"));
         game.Play(0, Enumerable.Repeat("click Next", 7).ToArray());
         game.PlayUntilScene("BalloonBurst", "click Happy", "wait 0.5", "click Sad", "wait 0.5", "click Neutral", "click Continue");
 
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "focusplayer", "personality.json")));
-        string events = string.Join(" ", state["sessions"][0]["uploads"][0]["session_events"].AsArray()
-            .Select(e => (string)e["event"] + "=" + e["value"]).SkipWhile(e => e != "dismiss_instruction=7").Skip(1));
+        string events = string.Join(" ", GameRun.Uploaded("focusplayer", "personality").Skip(1));
         var images = Regex.Matches(events, "image=(\\d)").Select(m => m.Groups[1].Value);
         Assert.Contains(string.Concat(images), new[] { "123", "456", "246" });
         Assert.Equal("new_round=1 image=# answer_pressed=3 image_response=3 new_round=2 image=# answer_pressed=4 image_response=4 "
-            + "new_round=3 image=# answer_pressed=-1 image_response=-1 end= level_score=1000 game_score=1000",
+            + "new_round=3 image=# answer_pressed=-1 image_response=-1 end level_score=1000 game_score=1000",
             Regex.Replace(events, "image=\\d", "image=#"));
         Assert.Contains("[ScoreNames] • Task Complete\n", game.screen.ToString());
         Assert.Contains("[Total] 1000", game.screen.ToString());

@@ -1,5 +1,6 @@
 // Runs the game as the launcher does (its config, start-up, scene builders and commands) on the engine stand-in,
 // against the server stand-in on a loopback port; frames are stepped without real-time pacing.
+using System.Text.Json.Nodes;
 using Server;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -38,6 +39,25 @@ public sealed class GameRun {
     public static void StopServer() => server.Stop();
 
     public static void RestartServer() => server.Start(port);
+
+    // From the title screen to the player's first level: Play, the welcome message, the login, the terms, the instructions
+    // and the honesty statement.
+    public static string[] Login(string player) => new[] { "click Play", "click WelcomeOK", "type Username " + player, "click Submit",
+        "click Accept", "click InstructionsOK", "click HonestyOK" };
+
+    // From the title screen to the saved assessment, resumed.
+    public static readonly string[] Resume = { "click Play", "click WelcomeOK", "click Resume" };
+
+    // What the server stand-in keeps of the player's game ("personality" or "aptitude").
+    public static JsonNode State(string player, string game) =>
+        JsonNode.Parse(File.ReadAllText(Path.Combine(serverState, player, game + ".json")));
+
+    // The events that the server got for the player's game, "event" or "event=value", from the first `from` on; those of the
+    // instruction pages and of the game's requests left out.
+    public static string[] Uploaded(string player, string game, string from = "start") =>
+        State(player, game)["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
+            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"])).SkipWhile(e => e != from)
+            .Where(e => !e.Contains("_instruction=") && !e.StartsWith("comm_") && !e.StartsWith("metrics_")).ToArray();
 
     public static string Temp() => Directory.CreateTempSubdirectory("skyrisecity").FullName;
 

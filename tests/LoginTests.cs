@@ -5,9 +5,6 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 public class LoginTests {
-    static readonly string[] NEW_PLAYER = { "click Play", "type Username newplayer", "click Submit" };
-    static readonly string[] INTRO = { "click Accept", "click InstructionsOK", "click HonestyOK" };
-
     static GameRun TitleScreen(string dataFolder = null, bool newServerState = true) {
         var game = new GameRun("TitleScreen", dataFolder, newServerState);
         Headless.RegisterScene("BalloonBurst", () => new GameObject("FirstLevel"));
@@ -21,16 +18,37 @@ public class LoginTests {
         game.Play(1);
         Assert.Contains("[LanguageConfirm] Defnyddio Cymraeg?", game.screen.ToString());
         Assert.Contains("[Play] Chwarae", game.screen.ToString());
+        Assert.DoesNotContain("[Specs]", game.screen.ToString()); // this machine meets the specs
         I18n.ChangeLocale("en_GB");
+    }
+
+    // A device below the specs is warned and goes on; a data folder that can't be written to (/sys, even for root) quits.
+    [Fact]
+    public void TheStartScreenWarnsOfLowSpecsAndQuitsWithoutWriteAccess() {
+        var game = new GameRun("StartScreen");
+        Headless.RegisterScene("StartScreen", () => {
+            StartScreen.Build();
+            UnityEngine.Object.FindObjectOfType<StartScreenController>().minSpecs[0].requirements.minScreenWidth = 4000;
+        });
+        game.PlayUntilScene("TitleScreen", "wait 1", "key Return", "click LanguageYes", "click SpecsOK");
+        Assert.Contains("[Specs] Your device does not meet the minimum specifications", game.screen.ToString());
+        Assert.Equal("TitleScreen", SceneManager.GetActiveScene().name);
+
+        game = new GameRun("StartScreen", "/sys/kernel");
+        game.Play(1, "wait 1", "key Return", "click LanguageYes");
+        Assert.Contains("[Specs] This app doesn't have the necessary access permissions to save your results.", game.screen.ToString());
+        game.Play(1, "click SpecsOK");
+        Assert.True(Headless.quitRequested);
     }
 
     [Fact]
     public void NewPlayerLoginReachesTheFirstLevel() {
         var game = TitleScreen();
-        game.PlayUntilScene("BalloonBurst", NEW_PLAYER.Concat(INTRO).ToArray());
+        game.PlayUntilScene("BalloonBurst", GameRun.Login("newplayer"));
 
         Assert.Equal("BalloonBurst", SceneManager.GetActiveScene().name);
         Assert.Equal(new[] { "balloonburst", "codebreaker", "stickynotes" }, SessionInfo.instance.levels.Select(l => l.id));
+        Assert.Contains("[Welcome] Welcome to Skyrise City! I'm Galvofen, and I'll be your boss today.", game.screen.ToString());
         Assert.Contains("[Login] Starting assessment...", game.screen.ToString());
         var saved = SCSavedLogin.Load(game.dataFolder);
         Assert.Equal(SCAPI.personalityInstance.sessionKey, saved.sessionKeyPrs);
@@ -42,7 +60,7 @@ public class LoginTests {
     [Fact]
     public void UnknownUsernameIsAskedAgain() {
         var game = TitleScreen();
-        game.Play(1, "click Play", "type Username nobody", "click Submit", "click LoginErrorOK",
+        game.Play(1, "click Play", "click WelcomeOK", "type Username nobody", "click Submit", "click LoginErrorOK",
             "type Username newplayer", "click Submit");
         string screen = game.screen.ToString();
         Assert.Contains("[LoginError] Username not recognized", screen);
@@ -52,7 +70,7 @@ public class LoginTests {
     [Fact]
     public void WrongPinOrCompletedPlayerShowsTheGamesMessage() {
         var game = TitleScreen();
-        game.Play(1, "click Play", "type Username pinplayer", "type Pin 1111", "click Submit", "click LoginErrorOK",
+        game.Play(1, "click Play", "click WelcomeOK", "type Username pinplayer", "type Pin 1111", "click Submit", "click LoginErrorOK",
             "type Username doneplayer", "click Submit");
         Assert.Contains("[LoginError] There was an error verifying your username (Code A1001A1001)", game.screen.ToString());
         Assert.Contains("[LoginError] You have already taken this assessment!", game.screen.ToString());
@@ -61,11 +79,11 @@ public class LoginTests {
     [Fact]
     public void StartingAgainResumesTheSavedLogin() {
         var first = TitleScreen();
-        first.Play(1, "click Play", "type Username pinplayer", "type Pin 4321", "click Submit", "click Accept");
+        first.Play(1, "click Play", "click WelcomeOK", "type Username pinplayer", "type Pin 4321", "click Submit", "click Accept");
         string sessionKey = SCAPI.personalityInstance.sessionKey;
 
         var game = TitleScreen(first.dataFolder, newServerState: false);
-        game.PlayUntilScene("BalloonBurst", "click Play", "click Resume");
+        game.PlayUntilScene("BalloonBurst", GameRun.Resume);
         Assert.Contains("[SavedLogin] You have a saved assessment with username \"pinplayer\".", game.screen.ToString());
         Assert.Contains("[Login] Resuming assessment...", game.screen.ToString());
         Assert.Equal(sessionKey, SCAPI.personalityInstance.sessionKey);
@@ -74,7 +92,7 @@ public class LoginTests {
     [Fact]
     public void DecliningTheTermsGoesBackToTheTitle() {
         var game = TitleScreen();
-        game.Play(1, NEW_PLAYER.Append("click Decline").ToArray());
+        game.Play(1, GameRun.Login("newplayer").Take(4).Append("click Decline").ToArray());
         Assert.Equal(2, game.screen.ToString().Split("== scene TitleScreen ==").Length - 1);
         Assert.Null(SCSavedLogin.Load(game.dataFolder));
     }

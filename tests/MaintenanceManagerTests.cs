@@ -1,5 +1,4 @@
 // Issue 10: the MaintenanceManager level through the launcher's scene builder, against the server stand-in.
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -9,8 +8,7 @@ public class MaintenanceManagerTests {
     static GameRun Level() {
         read = 0;
         var game = new GameRun("TitleScreen");
-        game.PlayUntilScene("MaintenanceManager", "click Play", "type Username maintplayer", "click Submit", "click Accept",
-            "click InstructionsOK", "click HonestyOK");
+        game.PlayUntilScene("MaintenanceManager", GameRun.Login("maintplayer"));
         game.Play(0, Enumerable.Repeat("click Next", 5).Concat(new[] { "key Q", "click Next", "key P" })
             .Concat(Enumerable.Repeat("click Next", 7)).Append("click StartPracticeOK").ToArray());
         Answer(game, "rrrrrr");
@@ -45,13 +43,8 @@ public class MaintenanceManagerTests {
         throw new TimeoutException(pattern);
     }
 
-    // The level's uploaded events, "event" or "event=value", instructions left out.
-    static string[] Uploaded() {
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "maintplayer", "personality.json")));
-        return state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))
-            .SkipWhile(e => e != "start").Where(e => !e.Contains("instruction") && !e.StartsWith("symbolbuttonhit")).ToArray();
-    }
+    // The level's uploaded events, the symbol buttons' hits left out.
+    static string[] Uploaded() => GameRun.Uploaded("maintplayer", "personality").Where(e => !e.StartsWith("symbolbuttonhit")).ToArray();
 
     [Fact]
     public void AnsweringRightWrongLateAndNotAtAllScoresTheCorrectAnswers() {

@@ -1,5 +1,4 @@
 // Issue 8: the Navigation level through its scene builder against the server stand-in, and its trial generator.
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,7 +7,6 @@ using Xunit;
 using static NavigationLevelTrial.TrialTypes;
 
 public class NavigationTests {
-    static readonly string[] LOGIN = { "click Play", "type Username navigator", "click Submit", "click Accept", "click InstructionsOK", "click HonestyOK" };
     static readonly string[] NONE = { };
 
     // Answers each trial shown until `done` with the commands `answer(noGo, rightKey)` gives; how many were shown.
@@ -28,7 +26,7 @@ public class NavigationTests {
     [Fact]
     public void TrialsAreUploadedAndCorrectAnswersScored() {
         var game = new GameRun("TitleScreen");
-        game.PlayUntilScene("Navigation", LOGIN);
+        game.PlayUntilScene("Navigation", GameRun.Login("navigator"));
         game.Play(0, "click Next", "click Next", "click Next", "key RightArrow", "wait 0.1", "click Next", "key LeftArrow", "wait 0.1");
         game.Play(0, Enumerable.Repeat("click Next", 10).Append("click StartPracticeOK").ToArray());
         var level = UnityEngine.Object.FindObjectOfType<NavigationLevelController>();
@@ -43,10 +41,8 @@ public class NavigationTests {
             : go++ switch { 0 => new[] { key == "key LeftArrow" ? "key RightArrow" : "key LeftArrow" }, 1 => NONE, 2 => new[] { key, "wait 0.95", key }, _ => new[] { key } }));
         game.PlayUntilScene("BalloonBurst", "click Continue");
 
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "navigator", "personality.json")));
-        string events = Regex.Replace(string.Join(" ", state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))), "(show|dismiss)_instruction=\\d+ ", "");
-        Assert.Matches("start show_repeat_instructions (new_trial=\\d+ trial_type=[0-3] target_direction=[01] has_multiple_lines=[01] "
+        string events = string.Join(" ", GameRun.Uploaded("navigator", "personality"));
+        Assert.Matches("^start show_repeat_instructions (new_trial=\\d+ trial_type=[0-3] target_direction=[01] has_multiple_lines=[01] "
             + "(correct|incorrect|early|missed incorrect) ){80}end level_score=975 game_score=975$", events);
         Assert.Equal(string.Join(" ", Enumerable.Range(0, 80)), string.Join(" ", Regex.Matches(events, "new_trial=(\\d+)").Select(m => m.Groups[1])));
         Assert.Equal(new[] { 76, 3, 1, 1 }, new[] { " correct", " incorrect", " missed", " early" }.Select(e => Regex.Matches(events, e).Count));

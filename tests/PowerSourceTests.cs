@@ -1,29 +1,20 @@
 // Issue 9: the PowerSource level, through the launcher's scene builders, against the server stand-in.
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 public class PowerSourceTests {
-    static readonly string[] LOGIN = { "click Play", "type Username powerplayer", "click Submit", "click Accept", "click InstructionsOK", "click HonestyOK" };
-
     // Logged in as powerplayer (powersource, then balloonburst) and through the level's 4 instruction pages.
     static GameRun Level() {
         var game = new GameRun("TitleScreen");
         Headless.RegisterScene("BalloonBurst", () => new GameObject("NextLevel"));
-        game.PlayUntilScene("PowerSource", LOGIN);
+        game.PlayUntilScene("PowerSource", GameRun.Login("powerplayer"));
         game.Play(0, Enumerable.Repeat("click Next", 4).ToArray());
         return game;
     }
 
-    // The level's uploaded events, "event" or "event=value", instructions left out.
-    static string[] Uploaded() {
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "powerplayer", "personality.json")));
-        return state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))
-            .SkipWhile(e => e != "start").Where(e => !e.Contains("instruction")).ToArray();
-    }
+    static string[] Uploaded() => GameRun.Uploaded("powerplayer", "personality");
 
     [Fact]
     public void EachClickIsASelectionAndTheSummaryScoresThePowerGenerated() {

@@ -1,5 +1,4 @@
 // Issue 13: the Promotional level through the launcher's scene builder, against the server stand-in; its sequence factory.
-using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -17,26 +16,23 @@ public class PromotionalTests {
             UnityEngine.Object.FindObjectOfType<PromotionalLevelController>().sequenceFactory = (n, d, max, b) =>
                 Enumerable.Range(0, n + d).Select(i => new PromotionalSequenceItem(i % b, i >= d)).ToList();
         });
-        game.PlayUntilScene("Promotional", "click Play", "type Username promoplayer", "click Submit", "click Accept",
-            "click InstructionsOK", "click HonestyOK");
+        game.PlayUntilScene("Promotional", GameRun.Login("promoplayer"));
         game.Play(0, Enumerable.Repeat("click Next", 4).Prepend("click Brochure0").ToArray()); // a tap before the level starts is ignored
         // Part I: right, a wrong tap, right, right (the longest); part II: right, a distractor tapped, one tap too many.
         string[] taps = { "0 1 -", "1", "0 1 2 -", "0 1 2 3 -", "Next", "Next", "2 3 -", "0", "2 3 0 1" };
         game.PlayUntilScene("BalloonBurst", taps.SelectMany(t => t.Split(' ')).Select(t => t == "-" ? "wait 1.5"
             : t == "Next" ? "click Next" : "click Brochure" + t).Append("click Continue").ToArray());
 
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "promoplayer", "personality.json")));
-        string events = string.Join(" ", state["sessions"][0]["uploads"][0]["session_events"].AsArray()
-            .Select(e => (string)e["event"] + "=" + e["value"]).SkipWhile(e => e != "start=").Where(e => !e.Contains("instruction")));
+        string events = string.Join(" ", GameRun.Uploaded("promoplayer", "personality"));
         string distract = Each("button_distract", 0, 1);
-        Assert.Equal("start= new_part=0 new_sequence=2 " + Each("button_glow", 0, 1) + Each("button_select", 0, 1) + "correct=2 "
+        Assert.Equal("start new_part=0 new_sequence=2 " + Each("button_glow", 0, 1) + Each("button_select", 0, 1) + "correct=2 "
             + "new_sequence=3 " + Each("button_glow", 0, 1, 2) + Each("button_select", 1) + "incorrect=1 "
             + "new_sequence=3 " + Each("button_glow", 0, 1, 2) + Each("button_select", 0, 1, 2) + "correct=3 "
             + "new_sequence=4 " + Each("button_glow", 0, 1, 2, 3) + Each("button_select", 0, 1, 2, 3) + "correct=4 new_part=2 "
             + "new_sequence=2 " + distract + Each("button_glow", 2, 3) + Each("button_select", 2, 3) + "correct=2 "
             + "new_sequence=3 " + distract + Each("button_glow", 2, 3, 0) + Each("button_select", 0) + "incorrect=1 "
             + "new_sequence=3 " + distract + Each("button_glow", 2, 3, 0) + Each("button_select", 2, 3, 0, 1) + "incorrect=4 "
-            + "end= level_score=800 game_score=800", events);
+            + "end level_score=800 game_score=800", events);
         string screen = game.screen.ToString();
         Assert.Contains("[Stamp] exclude Brochure0\n[Stamp] exclude Brochure1\n[Stamp] include Brochure2\n[Stamp] include Brochure3\n"
             + "[Stamp] correct Brochure3\n", screen);

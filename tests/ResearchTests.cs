@@ -1,5 +1,4 @@
 // Issue 15: the Research level through the launcher's scene builder, against the server stand-in.
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -12,20 +11,16 @@ public class ResearchTests {
     [Fact]
     public void PracticeThenEachStatementIsAnsweredFromTheDropDown() {
         var game = new GameRun("TitleScreen");
-        game.PlayUntilScene("Research", "click Play", "type Username researcher", "click Submit", "click Accept",
-            "click InstructionsOK", "click HonestyOK");
+        game.PlayUntilScene("Research", GameRun.Login("researcher"));
         game.Play(0, Enumerable.Repeat("click Next", 16).Append("click PracticeStartOK").Concat(Answer(1, 2)).Concat(Answer(2, 3))
             .Append("click RepeatNo").Concat(Enumerable.Range(0, 6).SelectMany(i => Answer(i % 3).Prepend("click PageUp").Prepend("click PageDown")))
             .ToArray());
         game.PlayUntilScene("LevelSummary");
         game.Play(3);
 
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "researcher", "aptitude.json")));
         Assert.Equal("{\"301\":\"0\",\"302\":\"1\",\"303\":\"2\",\"304\":\"0\",\"305\":\"1\",\"306\":\"2\"}",
-            state["levels"]["research"]["answers"].ToJsonString());
-        string events = string.Join(" ", state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))
-            .SkipWhile(e => e != "practicestart").Where(e => !e.Contains("instruction=") && !e.StartsWith("comm") && !e.StartsWith("metrics")));
+            GameRun.State("researcher", "aptitude")["levels"]["research"]["answers"].ToJsonString());
+        string events = string.Join(" ", GameRun.Uploaded("researcher", "aptitude", "practicestart"));
         Assert.Equal("practicestart practice_item answer_menu_open answer_pressed=1 ok_pressed answer_menu_closed practice_response=1 "
             + "practice_item answer_menu_open answer_pressed=2 ok_pressed answer_menu_closed practice_response=2 practicefinished "
             + "repeat_instructions_no timer_started" + string.Concat(Enumerable.Range(0, 6).Select(i =>

@@ -1,31 +1,22 @@
 // Issue 14: the StickyNotes level, the first aptitude level, through its scene builder against the server stand-in
 // (played to the end, resumed, timed out), and the server's codes that its ItemBuffer handles.
 using System.Collections;
-using System.Text.Json.Nodes;
 using GameCommon.Aptitude;
 using Xunit;
 
 public class StickyNotesTests {
-    static string[] Login(string player) =>
-        new[] { "click Play", $"type Username {player}", "click Submit", "click Accept", "click InstructionsOK", "click HonestyOK" };
-
     // Logged in and through the level's 10 instruction pages.
     static GameRun Level(string player) {
         var game = new GameRun("TitleScreen");
-        game.PlayUntilScene("StickyNotes", Login(player));
+        game.PlayUntilScene("StickyNotes", GameRun.Login(player));
         game.Play(0, Enumerable.Repeat("click Next", 10).ToArray());
         return game;
     }
 
-    static JsonNode State(string player) =>
-        JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, player, "aptitude.json")));
+    // The events the server got from the level's timer start on.
+    static string Events(string player) => string.Join(" ", GameRun.Uploaded(player, "aptitude", "timer_started"));
 
-    // The events the server got from the level's timer start on, without those of its requests.
-    static string Events(string player) => string.Join(" ", State(player)["sessions"][0]["uploads"].AsArray()
-        .SelectMany(u => u["session_events"].AsArray()).Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))
-        .SkipWhile(e => e != "timer_started").Where(e => !e.StartsWith("comm_") && !e.StartsWith("metrics_")));
-
-    static string Answers(string player) => State(player)["levels"]["stickynotes"]["answers"].ToJsonString();
+    static string Answers(string player) => GameRun.State(player, "aptitude")["levels"]["stickynotes"]["answers"].ToJsonString();
 
     [Fact]
     public void EachConfirmedAnswerReachesTheServerUntilTheLastItem() {
@@ -54,7 +45,7 @@ public class StickyNotesTests {
         first.Play(0.01f, "click Answer2", "click OK"); // stopped while the note fades out, before the answer is sent
 
         var game = new GameRun("TitleScreen", first.dataFolder, newServerState: false);
-        game.PlayUntilScene("StickyNotes", "click Play", "click Resume");
+        game.PlayUntilScene("StickyNotes", GameRun.Resume);
         game.Play(1, "click Answer3", "click OK");
 
         Assert.Equal("{\"101\":\"0\",\"102\":\"1\",\"103\":\"2\"}", Answers("mixedplayer"));
@@ -81,7 +72,7 @@ public class StickyNotesTests {
     [Fact]
     public void TheItemBufferFetchesAgainOnAStartedLevelOrAnsweredItemAndEndsWhenNoneAreLeft() {
         var game = new GameRun("TitleScreen");
-        game.PlayUntilScene("StickyNotes", Login("quicknotes")); // the level waits on its instructions
+        game.PlayUntilScene("StickyNotes", GameRun.Login("quicknotes")); // the level waits on its instructions
         var host = UnityEngine.Object.FindObjectOfType<StickyNotesLevelController>();
         var errors = new List<string>();
         ItemBuffer<AbstractReasoningSequence, int> Buffer() => new(SCAPI.aptitudeInstance, "stickynotes",

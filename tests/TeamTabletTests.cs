@@ -1,13 +1,10 @@
 // Issue 12: the TeamTablet level, through the launcher's scene builder, against the server stand-in.
-using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Strategy = TeamTabletLevelController.OpponentStrategy;
 
 public class TeamTabletTests {
-    static readonly string[] LOGIN = { "click Play", "type Username tabletplayer", "click Submit", "click Accept", "click InstructionsOK", "click HonestyOK" };
-
     // Logged in as tabletplayer (teamtablet, then balloonburst), in the level as built and then changed.
     static GameRun Level(Action<TeamTabletLevelController> change) {
         var game = new GameRun("TitleScreen");
@@ -15,7 +12,7 @@ public class TeamTabletTests {
             TeamTablet.Build();
             change(UnityEngine.Object.FindObjectOfType<TeamTabletLevelController>());
         });
-        game.PlayUntilScene("TeamTablet", LOGIN);
+        game.PlayUntilScene("TeamTablet", GameRun.Login("tabletplayer"));
         return game;
     }
 
@@ -23,13 +20,7 @@ public class TeamTabletTests {
     static string[] Rounds(Func<int, string> price) => Enumerable.Range(0, 18)
         .SelectMany(i => new[] { i == 9 ? "click MidGameOK" : "#", "click " + price(i), "click Confirm", "click OutcomeOK" }).ToArray();
 
-    // The level's uploaded events, "event" or "event=value", instructions left out.
-    static string[] Uploaded() {
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "tabletplayer", "personality.json")));
-        return state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"]))
-            .SkipWhile(e => e != "start").Where(e => !e.Contains("instruction")).ToArray();
-    }
+    static string[] Uploaded() => GameRun.Uploaded("tabletplayer", "personality");
 
     // Low, High, High, Low, ... against tit for tat (High first, then the player's last price): all four outcomes.
     [Fact]

@@ -1,5 +1,4 @@
 // Issue 11: the TicketMaster level, through its scene builder, against the server stand-in; and its trial order.
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,8 +20,7 @@ public class TicketMasterTests {
     public void TopTicketsAreJudgedByNumberAndBottomOnesByPicture() {
         var game = new GameRun("TitleScreen");
         Headless.RegisterScene("BalloonBurst", () => new GameObject("NextLevel"));
-        game.PlayUntilScene("TicketMaster", "click Play", "type Username ticketplayer", "click Submit", "click Accept",
-            "click InstructionsOK", "click HonestyOK");
+        game.PlayUntilScene("TicketMaster", GameRun.Login("ticketplayer"));
         UnityEngine.Object.FindObjectOfType<TicketMasterLevelController>().trialListFactory = (_, _, _, _) => new List<TicketMasterTrial> {
             Trial(TOP, A, B), Trial(BOTTOM, B, A), Trial(TOP, B, A), Trial(BOTTOM, A, B), Trial(BOTTOM, A, B) };
         game.Play(0, "click Next", "click Next", "wait 0.5", "key Q", "wait 0.5", "key P", "click Next", "wait 0.5", "key Q",
@@ -35,10 +33,7 @@ public class TicketMasterTests {
         game.PlayUntilScene("LevelSummary", "wait 0.2", "key P");
         game.PlayUntilScene("BalloonBurst", "click Continue");
 
-        var state = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.serverState, "ticketplayer", "personality.json")));
-        var events = state["sessions"][0]["uploads"].AsArray().SelectMany(u => u["session_events"].AsArray())
-            .Select(e => (string)e["event"] + (e["value"] == null ? "" : "=" + e["value"])).SkipWhile(e => e != "start")
-            .Where(e => !e.Contains("instruction"));
+        var events = GameRun.Uploaded("ticketplayer", "personality");
         var trials = new[] { (0, 1, 0, 2, "correct"), (1, 0, 1, 1, "incorrect"), (0, 0, 1, 1, "early"), (1, 1, 0, 2, "missed"), (1, 1, 0, 2, "correct") }
             .Select((t, i) => $"new_trial={i} trial_pos={t.Item1} trial_image_group={t.Item2} trial_number_group={t.Item3} trial_image_num=0 trial_number={t.Item4} {t.Item5} ");
         Assert.Equal("start " + string.Concat(trials) + "end level_score=512 game_score=512", string.Join(" ", events));

@@ -9,7 +9,12 @@ public static class StartScreen {
         var root = UI.Object("StartScreen").transform;
         var controller = root.gameObject.AddComponent<StartScreenController>();
         controller.nextSceneName = "TitleScreen";
-        controller.minSpecs = new List<StartScreenController.PlatformRequirements>();
+        controller.minSpecs = new List<StartScreenController.PlatformRequirements> {
+            new StartScreenController.PlatformRequirements {
+                platform = DeviceUtils.Platform.Linux,
+                requirements = new DeviceRequirements { minScreenWidth = 1024, minScreenHeight = 768, minSysRamGb = 2f },
+            },
+        };
         controller.showLanguageSelect = true;
         controller.languageOptions = new List<StringStringInspectorPair> {
             new StringStringInspectorPair("en_GB", "English"),

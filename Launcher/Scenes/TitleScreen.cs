@@ -40,6 +40,8 @@ public static class TitleScreen {
         controller.loginInputBox = box;
         controller.loginReturnButton = UI.Button("Back", box.transform, "_(Back)tsbtn", controller.ReturnToTitleScreenPressed);
 
+        controller.welcomeDialog = UI.MessageDialog("Welcome", root);
+        controller.welcomeText = controller.welcomeDialog.GetComponentInChildren<TextWrapper>(true);
         controller.loginErrorDialog = UI.MessageDialog("LoginError", root);
         controller.resumeDialog = UI.YesNoDialog("SavedLogin", root, "Resume", "_(Resume)tsbtn", "Discard", "_(Discard)tsbtn");
         controller.termsDialog = UI.YesNoDialog("Terms", root, "Accept", "_(Accept)tsbtn", "Decline", "_(Decline)tsbtn");

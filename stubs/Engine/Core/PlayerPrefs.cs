@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.PlayerPrefs (headless: kept as JSON in PlayerPrefs.txt in the data folder; see README).
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -23,8 +24,15 @@ namespace UnityEngine
 		static void Set(string key, string value)
 		{
 			Prefs[key] = value;
-			Directory.CreateDirectory(Headless.dataPath);
-			File.WriteAllText(FilePath, JsonSerializer.Serialize(prefs));
+			try
+			{
+				Directory.CreateDirectory(Headless.dataPath);
+				File.WriteAllText(FilePath, JsonSerializer.Serialize(prefs));
+			}
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+			{
+				// Unity keeps them apart from the data folder and does not throw: here they stay in memory
+			}
 		}
 
 		internal static void Reset() => prefs = null;
