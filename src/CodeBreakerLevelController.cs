@@ -17,7 +17,7 @@ public class CodeBreakerLevelController : PersonalityGameLevel {
     public float speed;
     public CodeRing.Pattern pattern;
     public CodeRing.Direction direction;
-    [Range(0, 9)]
+    [Range(0, 10)]
     public int digit;
   }
 

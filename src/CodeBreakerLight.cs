@@ -32,7 +32,6 @@ public class CodeBreakerLight : MonoBehaviour {
   }
 
   public void UpdateState(State state) {
-    this.state = state;
     if (state == State.NORMAL) {
       lightImg.sprite = normalLight;
       if (hasLines) {

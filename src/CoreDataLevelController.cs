@@ -560,12 +560,17 @@ public class CoreDataLevelController : AptitudeGameLevel
 
 			yield return StartCoroutine(ItemOut());
 
+			if (itemBuffer.isLastItem)
+			{
+				LogEndOfAptitudeLevel();
+			}
+
 			yield return StartCoroutine(WithLoadingIndicator(itemBuffer.Advance()));
 
 			// break out to stop last minute confusion over victory animations when no more items are left.
 			if (itemBuffer.itemsCompleted)
 			{
-				LogEndOfAptitudeLevel();
+				if (itemBuffer.itemNumber < itemBuffer.totalItems) LogEndOfAptitudeLevel();
 				break;
 			}
 		}

@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using UICommon;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
@@ -158,7 +157,7 @@ public class FocusGroupLevelController : PersonalityGameLevel
 	private IEnumerator GameSequence()
 	{
 		var sequenceList = JsonMapper.ToObject(sequencesJson.text);
-		var seqNum = Random.Range(0, ((ICollection)sequenceList).Count);
+		var seqNum = (int)(Random.value * ((ICollection)sequenceList).Count);
 		var sequence = (JsonData)sequenceList[seqNum];
 		var imageIds = new int[((ICollection)sequence).Count];
 

@@ -11,7 +11,6 @@ public static class GameStartup {
     public static void Initialise() {
         I18n.Initialise("skyrisecity");
         _ = SCConnectivityChecker.instance;
-        _ = SCErrorReporter.instance;
         ReadDeepLink(Application.absoluteURL);
     }
 

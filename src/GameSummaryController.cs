@@ -4,7 +4,6 @@ using GameMetricsApi;
 using System.IO;
 using GameCommon;
 using System.Collections.Generic;
-using UICommon;
 using UnityEngine.SceneManagement;
 using GameCommon.Dialogs;
 

@@ -357,11 +357,16 @@ public class StickyNotesLevelController : AptitudeGameLevel
             itemBuffer.Answer(selectedAnswer.Value);
             yield return StartCoroutine(ItemOut());
 
+            if (itemBuffer.isLastItem)
+            {
+                LogEndOfAptitudeLevel();
+            }
+
             yield return StartCoroutine(WithLoadingIndicator(itemBuffer.Advance()));
 
             if (itemBuffer.itemsCompleted)
             {
-                LogEndOfAptitudeLevel();
+                if (itemBuffer.itemNumber < itemBuffer.totalItems) LogEndOfAptitudeLevel();
                 break;
             }
         }

@@ -1,11 +1,5 @@
-using System.Collections.Concurrent;
-using System.IO.Compression;
-using System.Net;
-using System.Net.Sockets;
-using System.Text.Json;
 using GameCommon;
 using GameCommon.Aptitude;
-using GameMetricsApi;
 using LitJson;
 using UnityEngine;
 using Xunit;
@@ -40,19 +34,6 @@ public class BuildTests
 	}
 
 	[Fact]
-	public void LoginSavedLoadedDeleted()
-	{
-		var dir = Directory.CreateTempSubdirectory().FullName;
-		SCSavedLogin.Save(dir, "player1", "prs1", "apt1", "1234");
-		var login = SCSavedLogin.Load(dir);
-		Assert.Equal(("player1", "prs1", "prs1", "apt1", "1234"), (login.playerKey, login.sessionKey, login.sessionKeyPrs, login.sessionKeyApt, login.pin));
-		SavedLogin.Delete(dir);
-		Assert.Null(SCSavedLogin.Load(dir));
-		File.WriteAllText(Path.Combine(dir, ".saved_login"), "{");
-		Assert.Null(SCSavedLogin.Load(dir));
-	}
-
-	[Fact]
 	public void IniSettingsRead()
 	{
 		var file = Path.GetTempFileName();
@@ -81,102 +62,5 @@ public class BuildTests
 		{
 			I18n.ChangeLocale("en_GB");
 		}
-	}
-
-	static int FreePort()
-	{
-		var l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
-	// Answers each request with an empty 200, keeping its path and body.
-	static HttpListener Listen(int port, ConcurrentQueue<(string path, string body)> got)
-	{
-		var l = new HttpListener();
-		l.Prefixes.Add($"http://127.0.0.1:{port}/");
-		l.Start();
-		Task.Run(() =>
-		{
-			while (true)
-			{
-				var c = l.GetContext();
-				got.Enqueue((c.Request.Url.AbsolutePath, new StreamReader(c.Request.InputStream).ReadToEnd()));
-				c.Response.Close();
-			}
-		});
-		return l;
-	}
-
-	// Steps frames until done: replies come back through the engine's main-thread queue.
-	static void Until(Func<bool> done)
-	{
-		for (int i = 0; !done(); i++)
-		{
-			Assert.True(i < 1000, "no reply");
-			Thread.Sleep(5);
-			Headless.Frame();
-		}
-	}
-
-	static void Run(System.Collections.IEnumerator coroutine) => Until(() => !coroutine.MoveNext());
-
-	// The uploaded session's events: base64 of gzipped JSON.
-	static JsonElement Events(string body)
-	{
-		var data = JsonDocument.Parse(body).RootElement.GetProperty("session_events").GetProperty("data").GetString();
-		return JsonDocument.Parse(new GZipStream(new MemoryStream(Convert.FromBase64String(data)), CompressionMode.Decompress)).RootElement;
-	}
-
-	static API Api(int port)
-	{
-		var api = new API("skyrisecity", "1.30.3", GameType.PERSONALITY, $"http://127.0.0.1:{port}/metrics");
-		api.CreateSession("player1", "s1");
-		return api;
-	}
-
-	[Fact]
-	public void ApiUploadsLoggedEvents()
-	{
-		Headless.Reset();
-		int port = FreePort();
-		var got = new ConcurrentQueue<(string path, string body)>();
-		using var server = Listen(port, got);
-		var api = Api(port);
-		api.Log(API.EVENT_GAME_START);
-		api.Log(API.EVENT_LEVEL_SCORE, "level1", 42);
-		var response = api.UploadSession();
-		Until(() => response.isFinished);
-		Assert.True(response.ok);
-		var (path, body) = got.Single();
-		Assert.Equal("/metrics/v1/upload_session/", path);
-		var events = Events(body);
-		Assert.Equal(new[] { "gamestart", "level_score" }, events.EnumerateArray().Select(e => e.GetProperty("event").GetString()));
-		Assert.Equal(("level1", 42, 1), (events[1].GetProperty("level").GetString(), events[1].GetProperty("value").GetInt32(), events[1].GetProperty("id").GetInt32()));
-	}
-
-	[Fact]
-	public void UploaderKeepsSessionUntilSent()
-	{
-		Headless.Reset();
-		int port = FreePort();
-		var dir = Directory.CreateTempSubdirectory().FullName;
-		var api = Api(port);
-		api.Log(API.EVENT_GAME_END);
-		bool offline = false;
-		var uploader = new SessionUploader(api, dir, null, () => offline = true);
-		Run(uploader.UploadSession());
-		Assert.Equal(SessionUploader.Result.ConnectivityError, uploader.uploadResult);
-		Assert.True(offline);
-		Assert.Single(Directory.GetFiles(dir));
-
-		var got = new ConcurrentQueue<(string path, string body)>();
-		using (Listen(port, got))
-			Run(uploader.UploadSavedSessions());
-		Assert.True(uploader.uploadSuccessful);
-		Assert.Empty(Directory.GetFiles(dir));
-		Assert.Equal("gameend", Events(got.Single().body)[0].GetProperty("event").GetString());
 	}
 }

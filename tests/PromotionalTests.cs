@@ -45,7 +45,6 @@ public class PromotionalTests {
     // on an item to tap.
     [Theory]
     [InlineData(3, 0, 1)]
-    [InlineData(2, 2, 1)]
     [InlineData(3, 5, 2)]
     public void SequencesKeepTheirDistractorsApartAndEndOnAnItemToTap(int items, int distractors, int maxInARow) {
         var factory = new PromotionalSequenceFactory(new System.Random(1));

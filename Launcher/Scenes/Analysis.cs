@@ -68,7 +68,6 @@ public static class Analysis {
         };
     }
 
-    // The level's instruction pages only show their text, in which {0} is the emphasis colour.
     // The headless screen's picture of the download bar: the share of the charts downloaded.
     class Percent : MonoBehaviour {
         public ProgressIndicator bar;

@@ -99,7 +99,7 @@ namespace GameCommon
                 httpStatus = response.httpStatusCode;
                 if (httpStatus <= 0) {
 					SCConnectivityChecker.instance.StartChecks();
-                    if (attemptNumber > 3) {
+                    if (attemptNumber == 3) {
 						onResponse (new AptitudeImageResponse (BaseAptitudeResponse.Type.ConnectivityError, httpStatus, response.rawContentBytes));
                         response.request.Dispose();
 						yield break;
@@ -109,7 +109,7 @@ namespace GameCommon
                     break;
                 } else {
                     int contentLength = 0;
-                    if (response.responseHeaders.TryGetValue("content-length", out string contentLengthHeader) && Int32.TryParse(contentLengthHeader, out contentLength)) {
+                    if (Int32.TryParse(response.responseHeaders["content-length"], out contentLength)) {
                         if (response.rawContentBytes.Length != contentLength) {
                             response.request.Dispose();
                             break;

@@ -111,7 +111,7 @@ namespace GameMetricsApi
 					{
 						using (var compressor = new GZipStream(output, CompressionMode.Compress))
 						{
-							var gzipWriter = new JsonWriter(new StreamWriter(compressor, new UTF8Encoding(false)));
+							var gzipWriter = new JsonWriter(new StreamWriter(compressor, Encoding.UTF8));
 							WriteEventsDataJson(gzipWriter);
 							gzipWriter.TextWriter.Flush();
 

@@ -33,6 +33,9 @@ namespace GameCommon.Aptitude {
 
 				var options = JsonUtils.ExpectListProperty(item.data, "options");
 				var numOptions = options.Count;
+				if(numOptions < 2 || numOptions > 6) {
+					throw new ItemParseException(string.Format("Item has an invalid amount ({0}) of options", options.Count));
+				}
 
 				var choices = new List<string>();
 				for(var i = 0; i < numOptions; i++) {
@@ -41,9 +44,6 @@ namespace GameCommon.Aptitude {
 						continue;
 					}
 					choices.Add(choiceText);
-				}
-				if(choices.Count < 2 || choices.Count > 6) {
-					throw new ItemParseException(string.Format("Item has an invalid amount ({0}) of options", choices.Count));
 				}
 
 				var question = new NumericalReasoningChartQuestion();
