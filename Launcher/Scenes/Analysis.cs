@@ -28,21 +28,13 @@ public static class Analysis {
         level.questionText = UI.Text("Question", gui.transform);
         level.itemNumberText = UI.Text("QuestionNumber", gui.transform);
         level.itemNumberProgress = Level.ProgressBar("QuestionBar", level.itemNumberText.transform);
-        level.timerText = UI.Text("Timer", gui.transform);
-        level.timerProgress = Level.ProgressBar("TimerBar", level.timerText.transform);
-        level.timerAnim = level.timerText.gameObject.AddComponent<UIAlphaThrob>();
-        level.timerAnim.frequency = 2f;
-        level.timerAnim.minAlpha = 0.3f;
-        level.timerAnim.enabled = false;
+        (level.timerText, level.timerProgress, level.timerAnim) = Level.Timer(gui.transform);
 
-        var modal = level.answerModal = UI.Add<Modal>("AnswerModal", gui.transform);
-        modal.trigger = UI.Button("Answer", modal.transform, "_(Choose an answer)btn");
-        modal.modalWindow = UI.Object("AnswerList", modal.transform, false);
-        modal.dropdownOptions = Enumerable.Range(1, 6).Select(i => UI.Button("Option" + i, modal.modalWindow.transform, string.Empty)).ToArray();
+        var modal = level.answerModal = Level.AnswerModal(gui.transform,
+            list => Enumerable.Range(1, 6).Select(i => UI.Button("Option" + i, list, string.Empty)).ToArray());
         level.answerButtons = modal.dropdownOptions.Select(option => option.gameObject).ToArray();
         foreach (var option in level.answerButtons) option.AddComponent<UIButton>();
-        level.confirmButton = modal.confirm = UI.Button("Confirm", modal.modalWindow.transform, "_(Confirm)btn");
-        modal.cancel = UI.Button("Cancel", modal.modalWindow.transform, "_(Cancel)btn");
+        level.confirmButton = modal.confirm;
 
         level.messageDialog = UI.MessageDialog("Message", root);
         level.startPracticeDialog = UI.MessageDialog("PracticeStart", root,

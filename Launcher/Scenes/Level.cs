@@ -1,6 +1,10 @@
 // The parts that every level scene holds, so that each level's builder stays short: the root with the level controller and
-// its error dialog, the "please wait" text, the instructions with their box, the help and mute buttons, and desktop key hints.
+// its error dialog, the "please wait" text, the instructions with their box, the help and mute buttons, desktop key hints,
+// and an aptitude level's timer and answer drop-down.
 // (The screen fade and audio manager are UI.ScreenFade and UI.AudioManager.)
+using System;
+using GameCommon;
+using GameCommon.Dialogs;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -76,6 +80,29 @@ public static class Level {
         var bar = UI.Add<ProgressIndicator>(name, parent, active);
         bar.fill = bar.gameObject.AddComponent<Image>();
         return bar;
+    }
+
+    // An aptitude level's timer "Timer", its bar "TimerBar", and its throb as the time runs out (off until the level starts it).
+    public static (TextWrapper, ProgressIndicator, UIAlphaThrob) Timer(Transform parent) {
+        var text = UI.Text("Timer", parent);
+        var bar = ProgressBar("TimerBar", text.transform);
+        var throb = text.gameObject.AddComponent<UIAlphaThrob>();
+        throb.frequency = 2f;
+        throb.minAlpha = 0.3f;
+        throb.enabled = false;
+        return (text, bar, throb);
+    }
+
+    // An aptitude level's answer drop-down "AnswerModal": "Answer" opens the list "AnswerList" of the options made in it,
+    // with "Confirm" and "Cancel".
+    public static Modal AnswerModal(Transform parent, Func<Transform, Button[]> options) {
+        var modal = UI.Add<Modal>("AnswerModal", parent);
+        modal.trigger = UI.Button("Answer", modal.transform, "_(Choose an answer)btn");
+        modal.modalWindow = UI.Object("AnswerList", modal.transform, false);
+        modal.dropdownOptions = options(modal.modalWindow.transform);
+        modal.confirm = UI.Button("Confirm", modal.modalWindow.transform, "_(Confirm)btn");
+        modal.cancel = UI.Button("Cancel", modal.modalWindow.transform, "_(Cancel)btn");
+        return modal;
     }
 
     // The actions of pages that are text only (the levels that have no InstructionActions of their own):

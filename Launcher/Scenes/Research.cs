@@ -31,19 +31,11 @@ public static class Research {
         level.questionText = UI.Text("Statement", gui.transform);
         level.itemNumberText = UI.Text("StatementNumber", gui.transform);
         level.itemNumberProgress = Level.ProgressBar("StatementBar", level.itemNumberText.transform);
-        level.timerText = UI.Text("Timer", gui.transform);
-        level.timerProgress = Level.ProgressBar("TimerBar", level.timerText.transform);
-        level.timerAnim = level.timerText.gameObject.AddComponent<UIAlphaThrob>();
-        level.timerAnim.frequency = 2f;
-        level.timerAnim.minAlpha = 0.3f;
-        level.timerAnim.enabled = false;
+        (level.timerText, level.timerProgress, level.timerAnim) = Level.Timer(gui.transform);
 
-        var modal = level.answerModal = UI.Add<Modal>("AnswerModal", gui.transform);
-        modal.trigger = UI.Button("Answer", modal.transform, "_(Choose an answer)btn");
-        modal.modalWindow = UI.Object("AnswerList", modal.transform, false);
-        modal.dropdownOptions = new[] { Option("True", modal), Option("False", modal), Option("CannotSay", modal) };
-        level.confirmButton = modal.confirm = UI.Button("Confirm", modal.modalWindow.transform, "_(Confirm)btn");
-        modal.cancel = UI.Button("Cancel", modal.modalWindow.transform, "_(Cancel)btn");
+        var modal = level.answerModal = Level.AnswerModal(gui.transform,
+            list => new[] { Option("True", list), Option("False", list), Option("CannotSay", list) });
+        level.confirmButton = modal.confirm;
 
         level.messageDialog = UI.MessageDialog("Message", root);
         level.startPracticeDialog = UI.MessageDialog("PracticeStart", root,
@@ -123,8 +115,8 @@ public static class Research {
         return button.AddComponent<UIButton>();
     }
 
-    static Button Option(string name, Modal modal) {
-        var option = UI.Button(name, modal.modalWindow.transform, "_(" + (name == "CannotSay" ? "Cannot say" : name) + ")btn");
+    static Button Option(string name, Transform list) {
+        var option = UI.Button(name, list, "_(" + (name == "CannotSay" ? "Cannot say" : name) + ")btn");
         option.gameObject.AddComponent<UIButton>();
         return option;
     }
