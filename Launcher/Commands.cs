@@ -27,7 +27,14 @@ public class Commands {
             if (Time.time < waitUntil || pending.Count == 0) return;
             line = pending.Peek();
         }
-        if (Run(line)) {
+        bool done;
+        try {
+            done = Run(line);
+        } catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
+            Console.Error.WriteLine("bad command: " + line);
+            done = true;
+        }
+        if (done) {
             targetWait.Reset();
             lock (pending) pending.Dequeue();
         }
@@ -45,8 +52,8 @@ public class Commands {
             waitUntil = Time.time + float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
             return true;
         case "key":
-            foreach (string key in line.Split(' ', StringSplitOptions.RemoveEmptyEntries)[1..]) // pressed together
-                Headless.PressKey(Enum.Parse<KeyCode>(key, true));
+            foreach (KeyCode key in Array.ConvertAll(line.Split(' ', StringSplitOptions.RemoveEmptyEntries)[1..], k => Enum.Parse<KeyCode>(k, true)))
+                Headless.PressKey(key); // pressed together
             waitUntil = Time.time + 2 * Time.deltaTime; // down for a frame, then up
             return true;
         case "click":

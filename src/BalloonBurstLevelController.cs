@@ -128,7 +128,8 @@ public class BalloonBurstLevelController : PersonalityGameLevel
 
     public void InflateButtonPressed()
     {
-        inflatePressed = true;
+        if (!this.stopInput)
+            inflatePressed = true;
     }
 
     public void BankButtonPressed()

@@ -96,7 +96,7 @@ public class CodeBreakerLevelController : PersonalityGameLevel {
   }
 
   public void ButtonPressed() {
-    if (!button.interactable) {
+    if (!button || !button.interactable) {
       return;
     }
     if (codeRing.isSpinning) {

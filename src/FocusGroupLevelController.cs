@@ -157,7 +157,7 @@ public class FocusGroupLevelController : PersonalityGameLevel
 	private IEnumerator GameSequence()
 	{
 		var sequenceList = JsonMapper.ToObject(sequencesJson.text);
-		var seqNum = (int)(Random.value * ((ICollection)sequenceList).Count);
+		var seqNum = Random.Range(0, ((ICollection)sequenceList).Count);
 		var sequence = (JsonData)sequenceList[seqNum];
 		var imageIds = new int[((ICollection)sequence).Count];
 

@@ -39,7 +39,7 @@ public class IniConfig {
 
   public float GetFloat(string section, string name, float defaultVal = 0) {
     return Get(section, name,
-        new Func<string, float>(float.Parse), defaultVal, "float");
+        s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture), defaultVal, "float");
   }
 
   public int GetInt(string section, string name, int defaultVal = 0) {
@@ -52,8 +52,8 @@ public class IniConfig {
   }
 
   private bool ParseBool(string value) {
-    if (TRUE_VALUES.Contains(value)) return true;
-    if (FALSE_VALUES.Contains(value)) return false;
+    if (TRUE_VALUES.Contains(value.ToLower())) return true;
+    if (FALSE_VALUES.Contains(value.ToLower())) return false;
     throw new FormatException();
   }
 
@@ -97,6 +97,7 @@ public class IniConfig {
       try {
         return parser.Invoke(strVal);
       } catch (FormatException) {
+        Debug.LogErrorFormat("Config value {0}.{1} = {2} is not a valid {3}", section, name, strVal, typeName);
       }
     }
     return defaultVal;

@@ -60,7 +60,7 @@ public class PowerBar : AbstractPowerBar {
             yield break;
         }
 
-        yield return StartCoroutine(DoBarAnimation(gainDisplayBar, currentValue - previousValue, animateGainTime));
+        yield return DoBarAnimation(gainDisplayBar, currentValue - previousValue, animateGainTime);
     }
 
     private IEnumerator AnimateBarLoss() {
@@ -69,7 +69,7 @@ public class PowerBar : AbstractPowerBar {
             yield break;
         }
 
-        yield return StartCoroutine(DoBarAnimation(lossDisplayBar, previousValue - currentValue, animateLossTime));
+        yield return DoBarAnimation(lossDisplayBar, previousValue - currentValue, animateLossTime);
     }
 
     private IEnumerator DoBarAnimation(Image barType, float valueWidth, float animateTime) {

@@ -121,7 +121,7 @@ public class SCNavigationInstructionActions : InstructionActions {
         topFlankers.SetActive(false);
         bottomFlankers.SetActive(false);
         target.SetActive(false);
-        errorOverlay.GetComponentInChildren<TextWrapper>().text = I18n._("msg", "Too Early", false);
+        errorOverlay.GetComponentInChildren<TextWrapper>(true).text = I18n._("msg", "Too Early", false);
         errorOverlay.SetActive(true);
         break;
       }
@@ -140,6 +140,7 @@ public class SCNavigationInstructionActions : InstructionActions {
   }
   public override void CleanUp() {
     StopAllCoroutines();
+    instructionController.AllowScreenTap = true;
     errorOverlay.SetActive(false);
     midFlankers.SetActive(false);
     topFlankers.SetActive(false);

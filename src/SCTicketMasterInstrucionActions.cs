@@ -80,8 +80,8 @@ public class SCTicketMasterInstrucionActions : InstructionActions {
 
         bottomItem.SetActive (false);
 
-        topErrorOverlay.GetComponentInChildren <TextWrapper> ().text = I18n._ ("msg", "Too\nEarly");
-        bottomErrorOverlay.GetComponentInChildren <TextWrapper> ().text = I18n._ ("msg", "Too\nEarly");
+        topErrorOverlay.GetComponentInChildren <TextWrapper> (true).text = I18n._ ("msg", "Too\nEarly");
+        bottomErrorOverlay.GetComponentInChildren <TextWrapper> (true).text = I18n._ ("msg", "Too\nEarly");
 
         topErrorOverlay.SetActive (true);
         bottomErrorOverlay.SetActive (true);

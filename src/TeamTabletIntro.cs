@@ -26,7 +26,7 @@ public class TeamTabletIntro : MonoBehaviour
         backgroundOrignalPos = gameObjects.transform.localPosition.y;
         gameObjects.transform.localPosition = Vector3.zero;
         uiElements.SetActive(false);
-        foreach (UIAlphaThrob t in uiElements.GetComponentsInChildren<GameCommon.UIAlphaThrob>())
+        foreach (UIAlphaThrob t in uiElements.GetComponentsInChildren<GameCommon.UIAlphaThrob>(true))
         {
             t.minAlpha = 0.0f;
         }

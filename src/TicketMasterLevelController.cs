@@ -124,11 +124,11 @@ public class TicketMasterLevelController : PersonalityGameLevel
 	{
 		if (DeviceUtils.IsDesktopOS ()) {
 
-			if (Input.GetKeyDown (KeyCode.Q)) {
+			if (Input.GetKeyDown (desktopYesKey)) {
 				ButtonMashCheck();
 				selectedAnswer = (int)TicketMasterTrial.Answer.YES;
 			}
-			if (Input.GetKeyDown (KeyCode.P)) {
+			if (Input.GetKeyDown (desktopNoKey)) {
 				ButtonMashCheck();
 				selectedAnswer = (int)TicketMasterTrial.Answer.NO;
 			}
@@ -245,6 +245,7 @@ public class TicketMasterLevelController : PersonalityGameLevel
 			item.GetComponent<Image>().SetNativeSize();
 			itemText.text = numGroup[currentTrial.numberType];
 			wasLate = false;
+			this.selectedAnswer = null;
 			expectingInput = true;
 			if (!wasEarly)
 				yield return StartCoroutine(levelAnimations.ShowSymbol(currentTrial.position));
@@ -256,7 +257,6 @@ public class TicketMasterLevelController : PersonalityGameLevel
 			} else {
 				waitTime = Mathf.Lerp(maxIntroWaitTime, trialWaitTime, (float)trialNum / numIntroTrialsPerPos);
 			}
-			this.selectedAnswer = null;
 			while (selectedAnswer == null) { // waiting for an answer
 				if (Time.time - startTime > waitTime) {
 					break;

@@ -61,4 +61,48 @@ public class AnalysisTests {
         Assert.Equal(kept, UnityEngine.Object.FindObjectOfType<AptitudeImageDownloader>().spritesDictionary[1]);
         Assert.Equal(kept, File.ReadAllBytes(Cached(game, 2)));
     }
+
+    // Replies that the server stand-in doesn't send: a chart streamed without its length, JSON whose type names its charset.
+    [Fact]
+    public void AChartWithoutItsLengthAndJsonWithItsCharsetAreRead() {
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        var server = new System.Net.HttpListener();
+        server.Prefixes.Add($"http://127.0.0.1:{port}/");
+        server.Start();
+        byte[] chart = File.ReadAllBytes(Path.Combine(Charts, "1.png"));
+        Task.Run(() => {
+            for (int request = 0; request < 2; request++) {
+                var context = server.GetContext();
+                bool image = context.Request.Url.AbsolutePath.EndsWith(".png");
+                byte[] body = image ? chart : "{\"code\":1030}"u8.ToArray();
+                context.Response.ContentType = image ? "image/png" : "application/json; charset=utf-8";
+                if (image) context.Response.SendChunked = true;
+                else context.Response.ContentLength64 = body.Length;
+                context.Response.OutputStream.Write(body);
+                context.Response.Close();
+            }
+        });
+        Headless.Reset();
+        var api = new GameMetricsApi.API("skyrisecity", "1.30.3", GameMetricsApi.GameType.ABILITY, $"http://127.0.0.1:{port}/");
+        GameCommon.AptitudeImageResponse downloaded = null;
+        UI.Add<GameRun.Host>("Host").StartCoroutine(GameCommon.MetricsApiUtils.DownloadAptitudeImageFromURL(api,
+            new GameCommon.Aptitude.NumericalReasoningChart { imageUrl = $"http://127.0.0.1:{port}/1.png" }, response => downloaded = response));
+        for (int frame = 0; frame < 3000 && downloaded == null; frame++) {
+            Headless.Frame();
+            Thread.Sleep(1);
+        }
+        Assert.Equal(GameCommon.BaseAptitudeResponse.Type.Success, downloaded?.type);
+        Assert.Equal(chart, downloaded.bytes);
+
+        var reply = api.DownloadFromURL($"http://127.0.0.1:{port}/reply");
+        for (int frame = 0; frame < 3000 && !reply.isFinished; frame++) {
+            Headless.Frame();
+            Thread.Sleep(1);
+        }
+        Assert.Equal(1030, (int)reply.serverResponse["code"]);
+        server.Close();
+    }
 }

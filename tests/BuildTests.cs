@@ -41,6 +41,11 @@ public class BuildTests
 		var config = new IniConfig(file);
 		Assert.Equal("/tmp/x", config.GetString("game", "data_folder"));
 		Assert.Equal(1.5f, config.GetFloat("GAME", "speed"));
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE"); // a decimal comma
+		float speed = config.GetFloat("game", "speed");
+		System.Globalization.CultureInfo.CurrentCulture = culture;
+		Assert.Equal(1.5f, speed);
 		Assert.Equal(3, config.GetInt("api", "retries", 3));
 		Assert.Equal("prod", config.GetString("api", "environment", "prod"));
 	}

@@ -61,6 +61,9 @@ public sealed class GameRun {
 
     public static string Temp() => Directory.CreateTempSubdirectory("skyrisecity").FullName;
 
+    // A plain object of the scene, to run a routine of the game's on.
+    public class Host : MonoBehaviour { }
+
     // Feeds the lines as the launcher does, then runs frames until they are done and `seconds` more have passed
     // (in game time and in real time, for the server's replies); or until the given scene is reached.
     public void Play(float seconds, params string[] lines) {

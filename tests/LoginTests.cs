@@ -14,7 +14,13 @@ public class LoginTests {
     [Fact]
     public void ChoosingWelshTranslatesTheTitleScreen() {
         var game = new GameRun("StartScreen");
-        game.PlayUntilScene("TitleScreen", "wait 1", "key DownArrow", "click LanguageOK", "click LanguageYes");
+        game.Play(1, "wait 1");
+        // A press outside the languages, then let go, chooses nothing.
+        var spinner = UnityEngine.Object.FindObjectOfType<GameCommon.Dialogs.OptionSpinner>();
+        var miss = new UnityEngine.EventSystems.PointerEventData(null) { pointerId = -1, pressPosition = new Vector2(5000, 5000) };
+        spinner.OnPointerDown(miss);
+        spinner.OnPointerUp(miss);
+        game.PlayUntilScene("TitleScreen", "key DownArrow", "click LanguageOK", "click LanguageYes");
         game.Play(1);
         Assert.Contains("[LanguageConfirm] Defnyddio Cymraeg?", game.screen.ToString());
         Assert.Contains("[Play] Chwarae", game.screen.ToString());

@@ -28,6 +28,7 @@ public class NavigationTests {
         var game = new GameRun("TitleScreen");
         game.PlayUntilScene("Navigation", GameRun.Login("navigator"));
         game.Play(0, "click Next", "click Next", "click Next", "key RightArrow", "wait 0.1", "click Next", "key LeftArrow", "wait 0.1");
+        Assert.True(UnityEngine.Object.FindObjectOfType<GameCommon.AutoScrolling>().transform.localPosition.x < 0); // stopped where they were
         game.Play(0, Enumerable.Repeat("click Next", 10).Append("click StartPracticeOK").ToArray());
         var level = UnityEngine.Object.FindObjectOfType<NavigationLevelController>();
         int go = 0, noGo = 0;
@@ -51,6 +52,21 @@ public class NavigationTests {
         Assert.Contains("[ScoreNames] • Task Complete\n• Correct Answers\n", screen);
         Assert.Contains("[ScoreQuantities] \n× 76\n", screen);
         Assert.Contains("[Scores] 500\n475\n", screen);
+    }
+
+    // The phone's instructions (the launcher builds the desktop ones): the overlay says too early on page 11.
+    [Fact]
+    public void ThePhoneInstructionsShowTooEarly() {
+        Headless.Reset();
+        var actions = UI.Add<SCNavigationInstructionActions>("Instructions");
+        actions.midFlankers = UI.Object("Middle");
+        actions.topFlankers = UI.Object("Top");
+        actions.bottomFlankers = UI.Object("Bottom");
+        actions.target = UI.Object("Target");
+        actions.errorOverlay = UI.Object("ErrorOverlay", null, false);
+        UI.Text("ErrorOverlay", actions.errorOverlay.transform);
+        actions.DoInstruction(11, null);
+        Assert.Equal("Too Early", actions.errorOverlay.GetComponentInChildren<GameCommon.TextWrapper>().text);
     }
 
     // Each type's share of the trials, half each way, half of those on three lines; the rest Congruent. The intro is

@@ -47,6 +47,22 @@ public class TicketMasterTests {
         Assert.Equal("BalloonBurst", SceneManager.GetActiveScene().name);
     }
 
+    // The phone's instructions (the launcher builds the desktop ones): both tickets' overlays say too early on page 8.
+    [Fact]
+    public void ThePhoneInstructionsShowTooEarlyOnBothTickets() {
+        Headless.Reset();
+        var actions = UI.Add<SCTicketMasterInstrucionActions>("Instructions");
+        actions.topItem = UI.Object("Top");
+        actions.bottomItem = UI.Object("Bottom");
+        actions.topErrorOverlay = UI.Object("TopError", null, false);
+        UI.Text("TopError", actions.topErrorOverlay.transform);
+        actions.bottomErrorOverlay = UI.Object("BottomError", null, false);
+        UI.Text("BottomError", actions.bottomErrorOverlay.transform);
+        actions.DoInstruction(8, null);
+        Assert.All(new[] { actions.topErrorOverlay, actions.bottomErrorOverlay },
+            overlay => Assert.Equal("Too\nEarly", overlay.GetComponentInChildren<GameCommon.TextWrapper>().text));
+    }
+
     // Top intro trials, then bottom ones, then blocks of repeats (each where the trial before was) between switch runs.
     [Fact]
     public void TrialsStartWithTheIntroBlocksThenSwitchInRunsOfTheGivenLengths() {

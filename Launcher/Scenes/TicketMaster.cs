@@ -45,6 +45,8 @@ public static class TicketMaster {
         level.desktopObjects = UI.Object("KeyHints", root, false);
         level.leftKeyboardUIKey = Level.Key(level.desktopObjects.transform, KeyCode.Q, "_(Q: yes)lbl");
         level.rightKeyboardUIKey = Level.Key(level.desktopObjects.transform, KeyCode.P, "_(P: no)lbl");
+        level.desktopYesKey = KeyCode.Q;
+        level.desktopNoKey = KeyCode.P;
         var start = UI.Object("StartDialog", root, false);
         UI.Text("StartDialog", start.transform, "_(Press Space to start)lbl");
         level.desktopStartGameDialog = start.AddComponent<PressKeysToContinueDialog>();

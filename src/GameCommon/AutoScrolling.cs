@@ -16,9 +16,10 @@ namespace GameCommon
             startTime = Time.time;
         }
 
-        // Stop sets speed zero
+        // Stop sets speed zero, where the object is now
         public void Stop()
         {
+            startPosition = transform.localPosition;
             speed = Vector3.zero;
         }
 

@@ -35,6 +35,9 @@ namespace GameCommon {
                 return forwardMapping[key];
             }
             set {
+                if (reverseMapping.ContainsKey(value) && !EqualityComparer<TKey>.Default.Equals(reverseMapping[value], key)) {
+                    throw new ArgumentException("This value already exists. It must be unique");
+                }
                 RemoveKey(key);
                 CheckAndAdd(key, value);
             }

@@ -58,7 +58,7 @@ namespace GameCommon {
 			Color32 colour = newColour;
 
 			TMP_TextInfo passageInfo = passage.textInfo;
-			int startIndex = passage.text.IndexOf (highlightText);
+			int startIndex = passage.GetParsedText().IndexOf (highlightText);
 			if(startIndex < 0) { return; }
 			int length = highlightText.Length;
 

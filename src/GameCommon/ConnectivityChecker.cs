@@ -156,6 +156,7 @@ namespace GameCommon
                 }
 
                 pingTripTime = ping.time;
+                ping.DestroyPing();
             }
             stopwatch.Stop();
 

@@ -11,12 +11,12 @@ namespace GameCommon {
 		public const int WINDOWS_8P1 = 60300;
 		public const int WINDOWS_10 = 100000;
 
-		public const int ANDROID_JELLYBEAN = 160000;	// Android 4.1
-		public const int ANDROID_KITKAT = 190000;		// Android 4.4
-		public const int ANDROID_LOLLIPOP = 210000;		// Android 5.0
-		public const int ANDROID_MARSHMALLOW = 230000;	// Android 6.0
-		public const int ANDROID_NOUGAT = 240000;		// Android 7.0
-		public const int ANDROID_OREO = 260000;			// Android 8.0
+		public const int ANDROID_JELLYBEAN = 40100;	// Android 4.1
+		public const int ANDROID_KITKAT = 40400;		// Android 4.4
+		public const int ANDROID_LOLLIPOP = 50000;		// Android 5.0
+		public const int ANDROID_MARSHMALLOW = 60000;	// Android 6.0
+		public const int ANDROID_NOUGAT = 70000;		// Android 7.0
+		public const int ANDROID_OREO = 80000;			// Android 8.0
 
 		public const int OSX_MOUNTAIN_LION = 100800;
 		public const int OSX_MAVERICKS = 100900;

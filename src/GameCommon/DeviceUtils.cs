@@ -142,8 +142,9 @@ namespace GameCommon {
 				if ( dir == "" ) {
 					return false;
 				}
-				Directory.CreateDirectory(dir + "/tmp");		//works unless directory already exists or there's a file with this name
-				Directory.Delete(dir + "/tmp", true); 
+				string tmp = Path.Combine(dir, Path.GetRandomFileName());		// a new name, so that nothing there is deleted
+				Directory.CreateDirectory(tmp);
+				Directory.Delete(tmp); 
 			} catch (UnauthorizedAccessException){
 				return false;
 			}

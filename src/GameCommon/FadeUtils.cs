@@ -29,8 +29,7 @@ namespace GameCommon {
 			}
 		}
 
-		// When alphaValue is equal to 1, the resulting alpha value will depend on whether the graphic is
-		// being faded in or out
+		// Fades from the current alpha to alphaValue
 		public static IEnumerator FadeOverTime(float alphaValue, float fadeTime, Component graphicObject) {
 			
 
@@ -47,7 +46,7 @@ namespace GameCommon {
 				bool fadeIn = (alphaValue > fadeGraphic.color.a);
 
 				foreach (float timer in LerpUtils.LerpOverTime(fadeTime)) {
-					fadeGraphic.color = fadeIn ? ColourUtils.ChangeAlpha(fadeGraphic.color, originalAlpha + (alphaValue * timer)) : ColourUtils.ChangeAlpha(fadeGraphic.color, originalAlpha - ((1 - alphaValue) * timer));
+					fadeGraphic.color = fadeIn ? ColourUtils.ChangeAlpha(fadeGraphic.color, originalAlpha + ((alphaValue - originalAlpha) * timer)) : ColourUtils.ChangeAlpha(fadeGraphic.color, originalAlpha - ((originalAlpha - alphaValue) * timer));
 					yield return new WaitForFixedUpdate();
 				}
 			}
@@ -67,7 +66,7 @@ namespace GameCommon {
 				bool fadeIn = alphaValue > canvasGroup.alpha;
 
 				foreach (float timer in LerpUtils.LerpOverTime (fadeTime)) {
-					canvasGroup.alpha = fadeIn ? (originalAlpha + (alphaValue * timer)) : (originalAlpha - ((1 - alphaValue) * timer));
+					canvasGroup.alpha = fadeIn ? (originalAlpha + ((alphaValue - originalAlpha) * timer)) : (originalAlpha - ((originalAlpha - alphaValue) * timer));
 					yield return new WaitForFixedUpdate();
 				}
 			}

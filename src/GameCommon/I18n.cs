@@ -89,7 +89,8 @@ namespace GameCommon
 								int res;
 								var isDigit = testTimeValue.Length == 8 && int.TryParse(testTimeValue, 
 									System.Globalization.NumberStyles.HexNumber,
-									CultureInfo.InvariantCulture, out res); 
+									CultureInfo.InvariantCulture, out res)
+									|| TimeSpan.TryParseExact(testTimeValue, @"hh\:mm\:ss", CultureInfo.InvariantCulture, out TimeSpan clock);
 								if (isDigit)
 								{
 									// We won't reverse the time
@@ -169,12 +170,11 @@ namespace GameCommon
 		}
 
 		private static void TranslateScenePropertiesIfRequired(Scene scene, LoadSceneMode mode) {
-			I18n.coroutineHolder.StartCoroutine(I18n.TranslateScenePropertiesWhenLoaded());
+			I18n.coroutineHolder.StartCoroutine(I18n.TranslateScenePropertiesWhenLoaded(scene));
 		}
 
-		private static IEnumerator TranslateScenePropertiesWhenLoaded()
+		private static IEnumerator TranslateScenePropertiesWhenLoaded(Scene scene)
 		{
-			Scene scene = SceneManager.GetActiveScene();
 			while (!scene.isLoaded)
 			{
 				yield return new WaitForFixedUpdate();

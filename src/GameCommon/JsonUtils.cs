@@ -87,7 +87,11 @@ public static class JsonUtils {
       throw new JsonContentException(
           "Value is not a whole number" + (context != null ? " for " + context : string.Empty));
     }
-    return (int) value;
+    if (jsonData.IsLong) {
+      throw new JsonContentException(
+          "Value is out of range" + (context != null ? " for " + context : string.Empty));
+    }
+    return jsonData.IsInt ? (int) jsonData : (int) value;
   }
 
   public static string ExpectString(JsonData jsonData, string context = null) {

@@ -170,6 +170,7 @@ public static class LerpUtils {
 
     public void Reset() {
       startTime = Time.time;
+      current = 0;
     }
 
     public void Dispose() {}

@@ -20,7 +20,7 @@ namespace GameCommon {
         throw new ArgumentOutOfRangeException("unitThreshold", unitThreshold, "Expected 0 <= threshold <= 1");
       }
 
-      return value % 1.0 >= unitThreshold ? Math.Ceiling(value) : Math.Floor(value);
+      return value - Math.Floor(value) >= unitThreshold ? Math.Ceiling(value) : Math.Floor(value);
     }
 
     /// <summary>

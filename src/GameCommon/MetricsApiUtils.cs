@@ -99,7 +99,7 @@ namespace GameCommon
                 httpStatus = response.httpStatusCode;
                 if (httpStatus <= 0) {
 					SCConnectivityChecker.instance.StartChecks();
-                    if (attemptNumber == 3) {
+                    if (attemptNumber > 3) {
 						onResponse (new AptitudeImageResponse (BaseAptitudeResponse.Type.ConnectivityError, httpStatus, response.rawContentBytes));
                         response.request.Dispose();
 						yield break;
@@ -109,7 +109,7 @@ namespace GameCommon
                     break;
                 } else {
                     int contentLength = 0;
-                    if (Int32.TryParse(response.responseHeaders["content-length"], out contentLength)) {
+                    if (response.responseHeaders.ContainsKey("content-length") && Int32.TryParse(response.responseHeaders["content-length"], out contentLength)) {
                         if (response.rawContentBytes.Length != contentLength) {
                             response.request.Dispose();
                             break;
@@ -201,7 +201,7 @@ namespace GameCommon
                     yield break;
                 } else if (new List<int>(requireFetchCodes).Contains(apiCode.Value)) {
                     yield return new WaitForSeconds(1);
-                    IEnumerator retry = DoAptitudeItemRequest(api, false, doRequiredFetch, new int[] { }, null, onResponse);
+                    IEnumerator retry = DoAptitudeItemRequest(api, false, doRequiredFetch, new int[] { }, null, onResponse, onConnectivityProblem);
                     while (retry.MoveNext()) {
                         yield return retry.Current;
                     }

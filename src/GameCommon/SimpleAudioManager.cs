@@ -17,8 +17,8 @@ namespace GameCommon
 
             public float volume
             {
-                get { return source.volume; }
-                set { source.volume = value; }
+                get { return source ? source.volume : 0f; }
+                set { if (source) source.volume = value; }
             }
 
             public bool isPlaying

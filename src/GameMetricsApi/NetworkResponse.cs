@@ -127,7 +127,7 @@ namespace GameMetricsApi
 
 					if (request.responseHeaders.ContainsKey("content-type"))
 					{
-						if (request.responseHeaders["content-type"] == "application/json")
+						if (request.responseHeaders["content-type"].Split(';')[0].Trim() == "application/json")
 						{
 							rawContent = request.text;
 							try

@@ -15,8 +15,12 @@ namespace GameCommon.Animations
                 RestoreState();
             }
 
-            runningAnimation = DoAnimation();
-            yield return StartCoroutine(runningAnimation);
+            IEnumerator animation = runningAnimation = DoAnimation();
+            yield return StartCoroutine(animation);
+            if (runningAnimation != animation)
+            {
+                yield break;    // a later Animate stopped this one and restored the state
+            }
 
             CleanupAnimation();
             if (restoreStateAfterwards)

@@ -65,6 +65,11 @@ namespace GameCommon.Dialogs
 			this.onRightButton = onRightButtonDelegate;
 
 			gameObject.SetActive(true);
+			this.response = null;
+			this.confirmButton.gameObject.SetActive(false);
+			this.confirmButton.interactable = true;
+			leftButton.GetComponent<Image>().sprite = rightButton.GetComponent<Image>().sprite = defaultButtonSprite;
+			leftButtonText.color = rightButtonText.color = defaultButtonTextColour;
 
 			this.messageText.text = message ?? defaultMessage;
 			this.confirmButtonText.text = buttonLabel ?? defaultButtonLabel;

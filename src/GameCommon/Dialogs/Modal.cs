@@ -118,7 +118,7 @@ namespace GameCommon.Dialogs {
             }
 
             if (onOptionSelectedEvent != null)
-                onOptionSelectedEvent(optionId);   
+                onOptionSelectedEvent(currentlySelected);   
         }
 
         private void ToggleHighlightOption(int optionId, bool isPressDown) {

@@ -88,6 +88,7 @@ namespace GameCommon.Dialogs {
             {
                 int? touchId = eventData.pointerId >= 0 ? (int?)eventData.pointerId : null;
                 Vector2 pressPosition = eventData.pressPosition;
+                pointerDownOption = null;
                 int i = 0;
                 foreach (RectTransform child in optionContainer)
                 {
@@ -112,8 +113,8 @@ namespace GameCommon.Dialogs {
             {
                 float spinVelocity = drag.pointerVelocity.y / UnscaledSize(optionTemplate).y;
                 Vector2 pressPosition = eventData.pressPosition;
-                Vector2 optionTouch = pointerDownOption.InverseTransformPoint(pressPosition.x, pressPosition.y, 0);
-                if (dragOrScrollInProgress || !pointerDownOption.rect.Contains(optionTouch))
+                if (dragOrScrollInProgress || pointerDownOption == null
+                    || !pointerDownOption.rect.Contains(pointerDownOption.InverseTransformPoint(pressPosition.x, pressPosition.y, 0)))
                 {
                     if (throwable)
                         spinnerSpeed = spinVelocity;
@@ -172,7 +173,7 @@ namespace GameCommon.Dialogs {
                 pair.Value.isRightToLeftText = I18n.IsRTLString(pair.Value.text);
             }
             float intOffset = GetOptionOffset(spinnerPosition);
-            optionContainer.localPosition = new Vector2(optionContainer.localPosition.x, intOffset * optionTemplate.sizeDelta.y);
+            optionContainer.localPosition = new Vector2(optionContainer.localPosition.x, optionContainerOrigin.y + intOffset * optionTemplate.sizeDelta.y);
         }
 
         public void CheckRTL()

@@ -32,13 +32,16 @@ namespace TMPro
 			get
 			{
 				int perLine = Mathf.Max(1, (int)(rectTransform.rect.width / (fontSize / 2f))), lines = 0;
-				foreach (string line in System.Text.RegularExpressions.Regex.Replace(m_text, "<[^>]*>", "").Split('\n'))
+				foreach (string line in GetParsedText().Split('\n'))
 					lines += Mathf.Max(1, Mathf.CeilToInt(line.Length / (float)perLine));
 				return lines * fontSize;
 			}
 		}
 
-		public TMP_TextInfo textInfo => m_textInfo ??= new TMP_TextInfo(m_text.Length);
+		public TMP_TextInfo textInfo => m_textInfo ??= new TMP_TextInfo(GetParsedText().Length);
+
+		// The text as shown: rich-text tags left out.
+		public string GetParsedText() => System.Text.RegularExpressions.Regex.Replace(m_text, "<[^>]*>", "");
 
 		// Nothing is drawn, so there is no mesh to upload the changed vertex data to.
 		public void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { }

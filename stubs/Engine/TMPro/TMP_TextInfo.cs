@@ -8,7 +8,7 @@ namespace TMPro
 		public TMP_CharacterInfo[] characterInfo;
 		public TMP_MeshInfo[] meshInfo;
 
-		// One quad of four vertices a character, all in the one mesh of the font's material.
+		// One quad of four vertices a character shown, all in the one mesh of the font's material.
 		internal TMP_TextInfo(int characterCount)
 		{
 			characterInfo = new TMP_CharacterInfo[characterCount];
