@@ -65,10 +65,7 @@ public class AnalysisTests {
     // Replies that the server stand-in doesn't send: a chart streamed without its length, JSON whose type names its charset.
     [Fact]
     public void AChartWithoutItsLengthAndJsonWithItsCharsetAreRead() {
-        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        int port = GameRun.FreePort();
         var server = new System.Net.HttpListener();
         server.Prefixes.Add($"http://127.0.0.1:{port}/");
         server.Start();

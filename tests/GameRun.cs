@@ -17,10 +17,7 @@ public sealed class GameRun {
     // A new run of the game at that scene; the same data folder for a game started again.
     public GameRun(string scene, string dataFolder = null, bool newServerState = true) {
         if (server == null) {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            port = FreePort();
             server = new MetricsServer(Path.Combine(AppContext.BaseDirectory, "data"), serverState, TextWriter.Null);
             server.Start(port);
         }
@@ -60,6 +57,14 @@ public sealed class GameRun {
             .Where(e => !e.Contains("_instruction=") && !e.StartsWith("comm_") && !e.StartsWith("metrics_")).ToArray();
 
     public static string Temp() => Directory.CreateTempSubdirectory("skyrisecity").FullName;
+
+    public static int FreePort() {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int free = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return free;
+    }
 
     // A plain object of the scene, to run a routine of the game's on.
     public class Host : MonoBehaviour { }
