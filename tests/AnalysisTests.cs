@@ -87,19 +87,21 @@ public class AnalysisTests {
         GameCommon.AptitudeImageResponse downloaded = null;
         UI.Add<GameRun.Host>("Host").StartCoroutine(GameCommon.MetricsApiUtils.DownloadAptitudeImageFromURL(api,
             new GameCommon.Aptitude.NumericalReasoningChart { imageUrl = $"http://127.0.0.1:{port}/1.png" }, response => downloaded = response));
-        for (int frame = 0; frame < 3000 && downloaded == null; frame++) {
-            Headless.Frame();
-            Thread.Sleep(1);
-        }
+        Until(() => downloaded != null);
         Assert.Equal(GameCommon.BaseAptitudeResponse.Type.Success, downloaded?.type);
         Assert.Equal(chart, downloaded.bytes);
 
         var reply = api.DownloadFromURL($"http://127.0.0.1:{port}/reply");
-        for (int frame = 0; frame < 3000 && !reply.isFinished; frame++) {
-            Headless.Frame();
-            Thread.Sleep(1);
-        }
+        Until(() => reply.isFinished);
         Assert.Equal(1030, (int)reply.serverResponse["code"]);
         server.Close();
+
+        // Frames, in real time too for the replies, for at most 3000.
+        static void Until(Func<bool> done) {
+            for (int frame = 0; frame < 3000 && !done(); frame++) {
+                Headless.Frame();
+                Thread.Sleep(1);
+            }
+        }
     }
 }
