@@ -30,7 +30,7 @@ namespace GameCommon {
 				a = byte.Parse (hex.Substring (6, 2), NumberStyles.HexNumber);
 			}
 
-			return (Color32) new Color32 (r, g, b, a);
+			return new Color32 (r, g, b, a);
 		}
 
 		public static void ChangeAlpha(ref Color c, float alpha) {

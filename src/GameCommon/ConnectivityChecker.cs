@@ -272,7 +272,7 @@ namespace GameCommon
                 if (timeCounter > TIMEOUT) break;
             }
 
-            var dnsResult = completed ? (DNSResult)((addresses == null || addresses.Length == 0) ? DNSResult.DoneFailed : DNSResult.DoneOk) : DNSResult.TimedOut;
+            var dnsResult = completed ? ((addresses == null || addresses.Length == 0) ? DNSResult.DoneFailed : DNSResult.DoneOk) : DNSResult.TimedOut;
 
             onFinish(new DNSResolutionInfo(dnsResult, addresses));
         }

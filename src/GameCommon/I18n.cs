@@ -27,7 +27,7 @@ namespace GameCommon
 
 		private static readonly Regex MEMBER_VALUE_REGEX = new Regex(@"^_\((.+)\)([a-zA-Z]*)([0-9]*)$", RegexOptions.Singleline);
 
-		private const BindingFlags MEMBER_BINDING_FLAGS = (BindingFlags)(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy);
+		private const BindingFlags MEMBER_BINDING_FLAGS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy;
 
 		private static Catalog catalog;
 		private static MonoBehaviour coroutineHolder;

@@ -67,7 +67,7 @@ namespace GameCommon {
 
         var confirmMessageEn = languageOptionsDialog.confirmMessage;
 
-        var preSelectedLocale = (string) PlayerPrefs.GetString(
+        var preSelectedLocale = PlayerPrefs.GetString(
             LOCALE_PLAYER_PREF, I18n.currentLocale);
         if (!validLocaleSet.ContainsKey(preSelectedLocale)) {
           preSelectedLocale = I18n.currentLocale;

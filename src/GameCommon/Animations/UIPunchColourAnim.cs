@@ -32,8 +32,7 @@ namespace GameCommon.Animations
 
 			foreach (float v in LerpUtils.LerpOverTime(durationSec))
 			{
-				Color c = Color.Lerp(startColours[startColourNum], endColours[endColourNum], LerpUtils.CubicOut(reverse ? 1 - v : v));
-				graphic.color = c;
+				graphic.color = Color.Lerp(startColours[startColourNum], endColours[endColourNum], LerpUtils.CubicOut(reverse ? 1 - v : v));
 				yield return new WaitForFixedUpdate();
 			}
 		}
