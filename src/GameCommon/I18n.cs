@@ -87,11 +87,11 @@ namespace GameCommon
 							string testTimeValue = args[i].ToString();
 							{
 								int res;
-								var isDigit = testTimeValue.Length == 8 && int.TryParse(testTimeValue, 
+								var isTimeValue = testTimeValue.Length == 8 && int.TryParse(testTimeValue, 
 									System.Globalization.NumberStyles.HexNumber,
 									CultureInfo.InvariantCulture, out res)
 									|| TimeSpan.TryParseExact(testTimeValue, @"hh\:mm\:ss", CultureInfo.InvariantCulture, out TimeSpan clock);
-								if (isDigit)
+								if (isTimeValue)
 								{
 									// We won't reverse the time
 								}

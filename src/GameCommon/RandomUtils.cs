@@ -18,13 +18,13 @@ namespace GameCommon {
 			if (items == null) {
 				throw new System.ArgumentNullException();
 			}
-			IList<object> itemIndices = new ArrayList(items).ToArray();
-            if (itemIndices.Count == 0) {
+			IList<object> itemList = new ArrayList(items).ToArray();
+            if (itemList.Count == 0) {
                 throw new System.ArgumentException("No items");
             }
 			while (true) {
-				ShuffleList(itemIndices);
-				foreach (var item in itemIndices) {
+				ShuffleList(itemList);
+				foreach (var item in itemList) {
 					yield return item;
 				}
 			}

@@ -82,19 +82,19 @@ public class UIDragScroll : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 		if(dragging) {
             // Okay first thing we do is get the amount of pixels that we have dragged the panel from where it starts
             // and also where ever the last place that we stopped dragging was.
-			Vector3 degreeScroll = scrollLastOffset + (Input.mousePosition - dragStartPosition);
+			Vector3 scrollOffset = scrollLastOffset + (Input.mousePosition - dragStartPosition);
 			// Next we take our previous calculation and make sure that it doesn't go out of the bounds that we have
             // defined in scrollRange.  Mathf.Clamp takes 3 arguments.
             // The first argument is the value we wish to clamp to the "in-between" values, but we still maintain the furthest value.
             // So Mathf.Clamp(50, 0, 100) returns 50, since it's in the middle of 0 and 100.
             // Mathf.Clamp(10, 20, 100) returns 20, since 20 is the lowest value.
             // Mathf.Clamp(50, 20, 25) returns 25 since 50 is higher than 25 and that is the highest value.
-			degreeScroll = new Vector3(
-				Mathf.Clamp(degreeScroll.x, 0, scrollRange.x),
-				Mathf.Clamp(degreeScroll.y, 0, scrollRange.y),
-				Mathf.Clamp(degreeScroll.z, 0, scrollRange.z));
+			scrollOffset = new Vector3(
+				Mathf.Clamp(scrollOffset.x, 0, scrollRange.x),
+				Mathf.Clamp(scrollOffset.y, 0, scrollRange.y),
+				Mathf.Clamp(scrollOffset.z, 0, scrollRange.z));
 			// Next we update the actual UI object in game with the values we have generated.
-            transform.localPosition = scrollStartPosition + degreeScroll;
+            transform.localPosition = scrollStartPosition + scrollOffset;
 			// Now we call the onScroll UnityEvent with the new scrolled amount.
 			onScroll.Invoke(scrolledAmount);
 		}

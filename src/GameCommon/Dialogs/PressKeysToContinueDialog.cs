@@ -28,13 +28,13 @@ namespace GameCommon.Dialogs {
         }
 
         public void Update() {
-            bool take = true;
+            bool allKeysHeld = true;
             foreach (KeyCode key in keys)
             {
                 if (!Input.GetKey(key))
-                    take = false;
+                    allKeysHeld = false;
             }
-            if (take)
+            if (allKeysHeld)
                 okPressed = true;
         }
 
