@@ -163,7 +163,7 @@ namespace GameCommon.Aptitude
             try
             {
                 int ret = int.Parse(answerString);
-                if (ret < 0 || ret > 3)
+                if (ret < AbstractReasoningSequence.MIN_ANSWER_VALUE || ret > AbstractReasoningSequence.MAX_ANSWER_VALUE)
                 {
                     throw new ItemParseException(string.Format("Answer value out of range: {0}", ret));
                 }

@@ -9,8 +9,8 @@ namespace GameCommon.Aptitude {
 			try {
 				JsonUtils.ExpectDictionary(item.data, "root");
 				var sequence = JsonUtils.ExpectListProperty(item.data, "sequence");
-				if(sequence.Count != 6) {
-					throw new ItemParseException(string.Format("Expected {0} parts, found {1}", 6, sequence.Count));
+				if(sequence.Count != NumeracySequence.LENGTH) {
+					throw new ItemParseException(string.Format("Expected {0} parts, found {1}", NumeracySequence.LENGTH, sequence.Count));
 				}
 
 				int[] values = new int[sequence.Count];
@@ -24,7 +24,7 @@ namespace GameCommon.Aptitude {
 						missingIndex = i;
 					} else {
 						int currentValue = JsonUtils.ExpectInt((JsonData) sequence[i], string.Format("value {0} in sequence", i));
-						if(currentValue < -(Mathf.Pow(10, 3)-1) || currentValue > Mathf.Pow(10, 3)-1) {
+						if(currentValue < -(Mathf.Pow(10, NumeracySequence.MAX_STEP_DIGITS)-1) || currentValue > Mathf.Pow(10, NumeracySequence.MAX_STEP_DIGITS)-1) {
 							throw new ItemParseException(string.Format("Value at index {0} is out of bounds.", i));
 						}
 						values[i] = currentValue;
@@ -48,7 +48,7 @@ namespace GameCommon.Aptitude {
 		public int AnswerFromString(string answerString) {
 			try {
 				int value = int.Parse(answerString);
-				if(value < -(Mathf.Pow(10, 3)-1) || value > Mathf.Pow(10, 3)-1) {
+				if(value < -(Mathf.Pow(10, NumeracySequence.MAX_STEP_DIGITS)-1) || value > Mathf.Pow(10, NumeracySequence.MAX_STEP_DIGITS)-1) {
 					throw new ItemParseException(string.Format("Answer value out of range: {0}", value));
 				}
 				return value;
