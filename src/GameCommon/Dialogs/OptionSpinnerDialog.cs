@@ -110,7 +110,7 @@ namespace GameCommon.Dialogs {
                 if (onAnsweredUnconfirmed != null)
                     onAnsweredUnconfirmed(spinner.SelectedValue);
                 string showMessage = string.Format(confirmMessage, spinner.optionDefs[spinner.SelectedIndex].label, ColourUtils.ColourToHex(GlobalConsts.LIGHT_HIGHLIGHT_COLOUR));
-                yield return StartCoroutine(confirmDialog.DisplayChoice((bool c) => confirmed = c, message: message = showMessage));
+                yield return StartCoroutine(confirmDialog.DisplayChoice((bool c) => confirmed = c, message: showMessage));
             }
             onAnswered(spinner.SelectedValue);
             yield return outAnimation ? StartCoroutine(outAnimation.Animate(true)) : null;
