@@ -158,12 +158,12 @@ public class FocusGroupLevelController : PersonalityGameLevel
 	{
 		var sequenceList = JsonMapper.ToObject(sequencesJson.text);
 		var seqNum = Random.Range(0, ((ICollection)sequenceList).Count);
-		var sequence = (JsonData)sequenceList[seqNum];
+		var sequence = sequenceList[seqNum];
 		var imageIds = new int[((ICollection)sequence).Count];
 
 		for (var j = 0; j < ((ICollection)sequence).Count; j++)
 		{
-			imageIds[j] = (int)(JsonData)sequence[j];
+			imageIds[j] = (int)sequence[j];
 		}
 
 		trials = new List<Trial>();

@@ -222,7 +222,7 @@ public class SCMaintenanceManagerInstructionActions : InstructionActions {
 
     while (true) {
       symbolPattern.MoveNext();
-      DemoSymbol nextSymbol = (DemoSymbol)symbolPattern.Current;
+      DemoSymbol nextSymbol = symbolPattern.Current;
       screens[nextSymbol.location].screen.ShowSymbol(nextSymbol.symbol);
 
       float startTime = Time.time;
