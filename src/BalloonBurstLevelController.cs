@@ -282,24 +282,24 @@ public class BalloonBurstLevelController : PersonalityGameLevel
 
         var balloonTypes = new List<int>();
 
-        int[] availableBallonTypes = new int[]{ 0, 1, 2 };
-        RandomUtils.ShuffleList<int>(availableBallonTypes);
+        int[] balloonColours = new int[]{ 0, 1, 2 };
+        RandomUtils.ShuffleList<int>(balloonColours);
 
         foreach (int i in Enumerable.Range(0, numberOfStrongBalloons))
         {
-            balloonSpritesDict[0] = availableBallonTypes[0];
+            balloonSpritesDict[0] = balloonColours[0];
             balloonTypes.Add(0);
         }
 
         foreach (int i in Enumerable.Range(0, numberOfMediumBalloons))
         {
-            balloonSpritesDict[1] = availableBallonTypes[1];
+            balloonSpritesDict[1] = balloonColours[1];
             balloonTypes.Add(1);
         }
 
         foreach (int i in Enumerable.Range(0, numberOfWeakBalloons))
         {
-            balloonSpritesDict[2] = availableBallonTypes[2];
+            balloonSpritesDict[2] = balloonColours[2];
             balloonTypes.Add(2);
         }
 

@@ -127,17 +127,17 @@ public class CoreDataLevelController : AptitudeGameLevel
 		}
 	}
 
-	public void OnKeypadNumberPressed(string i)
+	public void OnKeypadNumberPressed(string digit)
 	{
-		api.Log("digit_pressed", levelId, Int32.Parse(i));
+		api.Log("digit_pressed", levelId, Int32.Parse(digit));
 
 		if (!allowInput ||
 			confirmation.gameObject.activeSelf ||
 			(enteredValue == "0") ||
 			(enteredValue.Length > 2) ||
-			(enteredValue.Length == 0 && enteredValueSign == "-" && i == "0"))
+			(enteredValue.Length == 0 && enteredValueSign == "-" && digit == "0"))
 			return;
-		enteredValue += i;
+		enteredValue += digit;
 		UpdateInputDisplay();
 	}
 

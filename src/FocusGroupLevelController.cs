@@ -114,7 +114,7 @@ public class FocusGroupLevelController : PersonalityGameLevel
 
 	public void ShuffleButtonPositions(bool originalLocation = false)
 	{
-		//Create a shuffled list of emotion->wordIndex tuples
+		//Create a shuffled list of emotion->positionIndex tuples
 		Dictionary<Emotion, int> newPositions = new Dictionary<Emotion, int>();
 
 		if (originalLocation)
@@ -139,9 +139,9 @@ public class FocusGroupLevelController : PersonalityGameLevel
 
 		foreach (Emotion emotion in newPositions.Keys)
 		{
-			int otherIndex = newPositions[emotion];
+			int positionIndex = newPositions[emotion];
 
-			Vector3 basePos = emotionButtonBasePositions[otherIndex];
+			Vector3 basePos = emotionButtonBasePositions[positionIndex];
 			Vector3 shiftDir = Quaternion.AngleAxis(Random.Range(0, 360), Vector3.forward) * Vector3.right;
 			Vector3 scaledShift = Matrix4x4.Scale(shiftBounds / 2f) * shiftDir;
 

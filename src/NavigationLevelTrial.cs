@@ -42,8 +42,8 @@ public class NavigationTrialFactory {
             int numIntroGoTrials,
             IDictionary<NavigationLevelTrial.TrialTypes, int> trialPercentages) {
 		List<NavigationLevelTrial> trialList = new List<NavigationLevelTrial>();
-        List<NavigationLevelTrial> multiLineTrials = new List<NavigationLevelTrial>();
         List<NavigationLevelTrial> singleLineTrials = new List<NavigationLevelTrial>();
+        List<NavigationLevelTrial> multiLineTrials = new List<NavigationLevelTrial>();
 
         if(trialPercentages.Sum(t => t.Value) > 100) {
             throw new InvalidPercentagesException();
@@ -56,7 +56,7 @@ public class NavigationTrialFactory {
                 foreach(int i in Enumerable.Range(0, trialsNeeded / 2)) {
                     bool doMultipleLines = i % 2 == 0;
 
-                    (doMultipleLines ? singleLineTrials : multiLineTrials).Add(new NavigationLevelTrial {
+                    (doMultipleLines ? multiLineTrials : singleLineTrials).Add(new NavigationLevelTrial {
                         trial = trialType.Key,
                         direction = direction,
                         hasMultipleLines = doMultipleLines,
@@ -66,23 +66,23 @@ public class NavigationTrialFactory {
         }
 
         List<NavigationLevelTrial> introTrials = new List<NavigationLevelTrial>();
-        RandomUtils.ShuffleList(multiLineTrials);
+        RandomUtils.ShuffleList(singleLineTrials);
 
         for(int i = 0; i < numIntroGoTrials; ++i) {
-            for (int j = 0; j < multiLineTrials.Count; ++j) {
-                if(multiLineTrials[j].trial != NavigationLevelTrial.TrialTypes.GoNoGo) {
-                    introTrials.Add(multiLineTrials[j]);
-                    multiLineTrials.RemoveAt(j);
+            for (int j = 0; j < singleLineTrials.Count; ++j) {
+                if(singleLineTrials[j].trial != NavigationLevelTrial.TrialTypes.GoNoGo) {
+                    introTrials.Add(singleLineTrials[j]);
+                    singleLineTrials.RemoveAt(j);
                     break;
                 }
             }
         }
 
         List<NavigationLevelTrial> repeatingIntroTrials = new List<NavigationLevelTrial>();
-        repeatingIntroTrials.AddRange(multiLineTrials.Take(numIntroSingleLine - numIntroGoTrials));
-        multiLineTrials.RemoveRange(0, numIntroSingleLine - numIntroGoTrials);
+        repeatingIntroTrials.AddRange(singleLineTrials.Take(numIntroSingleLine - numIntroGoTrials));
+        singleLineTrials.RemoveRange(0, numIntroSingleLine - numIntroGoTrials);
 
-        var remainingTrials = multiLineTrials.Concat(singleLineTrials).ToList();
+        var remainingTrials = singleLineTrials.Concat(multiLineTrials).ToList();
         RandomUtils.ShuffleList(remainingTrials);
 
         trialList = introTrials;
@@ -108,18 +108,18 @@ public class NavigationTrialFactory {
     /// go/no-go and neutral trials always have multiple lines.
     /// numOfEachType of the first set are kept at the front, the rest is shuffled.
     public List<NavigationLevelTrial> GeneratePracticeTrials(int numOfEachType) {
-        var unshuffledBools = GetTwoRandomBools();
+        var randomBools = GetTwoRandomBools();
         var trialList = new List<NavigationLevelTrial>();
 
         for(int i = 0; i < numOfEachType * 2; i++) {
-            if(unshuffledBools.Count == 0) {
-                unshuffledBools = GetTwoRandomBools();
+            if(randomBools.Count == 0) {
+                randomBools = GetTwoRandomBools();
             }
 
             var type = i < numOfEachType ? NavigationLevelTrial.TrialTypes.Congruent : NavigationLevelTrial.TrialTypes.Incongruent;
-            AddTrialToList(type, i % 2 == 0, unshuffledBools[0], trialList);
+            AddTrialToList(type, i % 2 == 0, randomBools[0], trialList);
 
-            unshuffledBools.RemoveAt(0);
+            randomBools.RemoveAt(0);
         }
 
         // We copy this to the front of the list later, but we first want to make
@@ -127,7 +127,7 @@ public class NavigationTrialFactory {
         // tend to take their places.
         RandomUtils.ShuffleList(trialList);
 
-        var goNoGoOne = trialList.GetRange(0, numOfEachType);
+        var frontTrials = trialList.GetRange(0, numOfEachType);
         trialList.RemoveRange(0, numOfEachType);
 
         for(int i = 0; i < numOfEachType*2; i++) {
@@ -137,7 +137,7 @@ public class NavigationTrialFactory {
 
         RandomUtils.ShuffleList(trialList);
 
-        trialList.InsertRange(0, goNoGoOne);
+        trialList.InsertRange(0, frontTrials);
 
         return trialList;
     }
@@ -156,8 +156,8 @@ public class NavigationTrialFactory {
     }
 
     private List<bool> GetTwoRandomBools() {
-        var bb = new List<bool> { true, false };
-        RandomUtils.ShuffleList(bb);
-        return bb;
+        var bools = new List<bool> { true, false };
+        RandomUtils.ShuffleList(bools);
+        return bools;
     }
 }

@@ -178,9 +178,9 @@ public class PaginatedPassage : MonoBehaviour
 		float availableContent = Mathf.Max(contentHeight - maxOverlap, 0);
 		float overlapRange = maxOverlap - minOverlap;
 
-		float min = overlapRange / singleDistance;
-		float x = availableContent / singleDistance;
-		numPages = Mathf.Max((int)MathUtils.RoundUpAt(x, min), 1);
+		float roundUpThreshold = overlapRange / singleDistance;
+		float rawPageCount = availableContent / singleDistance;
+		numPages = Mathf.Max((int)MathUtils.RoundUpAt(rawPageCount, roundUpThreshold), 1);
 		normalisedPageHeight = singleDistance / (contentHeight - viewportHeight);
 
 		UpdateAvailableButtons();

@@ -80,7 +80,7 @@ public class SCCodeBreakerLevelAnimations : MonoBehaviour
         yield return new WaitForSeconds(unlockPauseSec);
     }
 
-    public IEnumerator CorrectDigitAnimation(int digitPosition, int digit)
+    public IEnumerator CorrectDigitAnimation(int lockNum, int digitPosition)
     {
         audioManager.Play(correctSound);
         yield return new WaitForSeconds(hitPauseSec);

@@ -24,7 +24,7 @@ public class TicketMasterLevelController : PersonalityGameLevel
 		EARLY
 	}
 
-	public delegate List<TicketMasterTrial> TrialListFactory(int numTopIntroTrials, int numBottomIntroTrials, int numMainSwitchTrials, IDictionary<int, int> mainSwitchTrialRuns);
+	public delegate List<TicketMasterTrial> TrialListFactory(int numTopIntroTrials, int numBottomIntroTrials, int numMainRepeatTrials, IDictionary<int, int> mainSwitchTrialRuns);
 
 	public List<SwitchTrialSpec> switchTrials;
 
