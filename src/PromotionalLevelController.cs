@@ -212,8 +212,8 @@ public class PromotionalLevelController : PersonalityGameLevel
 
             foreach (var item in sequence)
             {
-                Image brochuceImage = brochures[item.brochureNum].GetComponent<Image>();
-                brochuceImage.color = brochureSequenceFadeColor;
+                Image brochureImage = brochures[item.brochureNum].GetComponent<Image>();
+                brochureImage.color = brochureSequenceFadeColor;
                 Transform indPos = brochures[item.brochureNum].gameObject.transform;
                 if (item.include)
                 {
@@ -229,7 +229,7 @@ public class PromotionalLevelController : PersonalityGameLevel
                 yield return new WaitForSeconds(sequenceItemPause);
 
                 yield return StartCoroutine(levelAnimations.HideActiveIndicator());
-                brochuceImage.color = Color.white;
+                brochureImage.color = Color.white;
                 yield return new WaitForSeconds(postSequenceItemPause);
             }
 

@@ -22,8 +22,8 @@ public static class StaticCoroutine {
 		}
 	}
 
-	public static void StartCoroutine(IEnumerator corotuine) {
-		runner.StartCoroutine(corotuine);
+	public static void StartCoroutine(IEnumerator coroutine) {
+		runner.StartCoroutine(coroutine);
 	}
 
 }

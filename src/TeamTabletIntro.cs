@@ -14,7 +14,7 @@ public class TeamTabletIntro : MonoBehaviour
     public float outroPanTime;
 
     private bool animating;
-    private float backgroundOrignalPos;
+    private float backgroundOriginalPos;
 
     private void AnimationComplete()
     {
@@ -23,7 +23,7 @@ public class TeamTabletIntro : MonoBehaviour
 
     private void Start()
     {
-        backgroundOrignalPos = gameObjects.transform.localPosition.y;
+        backgroundOriginalPos = gameObjects.transform.localPosition.y;
         gameObjects.transform.localPosition = Vector3.zero;
         uiElements.SetActive(false);
         foreach (UIAlphaThrob t in uiElements.GetComponentsInChildren<GameCommon.UIAlphaThrob>(true))
@@ -36,7 +36,7 @@ public class TeamTabletIntro : MonoBehaviour
 
     public IEnumerator Intro()
     {
-        iTween.MoveTo(gameObjects, iTween.Hash("y", backgroundOrignalPos, "islocal", true, "time", introPanTime, "easetype", iTween.EaseType.easeOutQuad,
+        iTween.MoveTo(gameObjects, iTween.Hash("y", backgroundOriginalPos, "islocal", true, "time", introPanTime, "easetype", iTween.EaseType.easeOutQuad,
                         "oncomplete", "AnimationComplete", "oncompletetarget", this.gameObject));
         animating = true;
         while (animating)

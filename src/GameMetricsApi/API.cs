@@ -62,7 +62,7 @@ namespace GameMetricsApi
 		public const int COMPRESSION_GZIP = 1;
 
 
-		static readonly int[] REQ_ID_LSFR_TAPS = new int[] { REQ_ID_LSFR_BITS, 11, 10, 4 };  // bit numbers, -1 for indexing
+		static readonly int[] REQ_ID_LFSR_TAPS = new int[] { REQ_ID_LFSR_BITS, 11, 10, 4 };  // bit numbers, -1 for indexing
 
 		// Base urls
 		static API()
@@ -89,7 +89,7 @@ namespace GameMetricsApi
 		/// <summary>
 		/// Rolling request ID values
 		/// </summary>
-		const int REQ_ID_LSFR_BITS = 12;
+		const int REQ_ID_LFSR_BITS = 12;
 		const int REQ_ID_SEC_BITS = 18;
 
 		static Dictionary<string, string> BASE_URLS;
@@ -336,12 +336,12 @@ namespace GameMetricsApi
 		public int GenerateRequestId()
 		{
 			int time = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds % 262144;
-			int lsb = (this.requestIdLfsr >> REQ_ID_LSFR_BITS - API.REQ_ID_LSFR_TAPS[0] ^
-				 this.requestIdLfsr >> REQ_ID_LSFR_BITS - API.REQ_ID_LSFR_TAPS[1] ^
-				 this.requestIdLfsr >> REQ_ID_LSFR_BITS - API.REQ_ID_LSFR_TAPS[2] ^
-				 this.requestIdLfsr >> REQ_ID_LSFR_BITS - API.REQ_ID_LSFR_TAPS[3]) & 1;  /* taps */
-			this.requestIdLfsr = (short)((this.requestIdLfsr >> 1) | (lsb << (REQ_ID_LSFR_BITS - 1)));
-			return (time << REQ_ID_LSFR_BITS) | this.requestIdLfsr;
+			int lsb = (this.requestIdLfsr >> REQ_ID_LFSR_BITS - API.REQ_ID_LFSR_TAPS[0] ^
+				 this.requestIdLfsr >> REQ_ID_LFSR_BITS - API.REQ_ID_LFSR_TAPS[1] ^
+				 this.requestIdLfsr >> REQ_ID_LFSR_BITS - API.REQ_ID_LFSR_TAPS[2] ^
+				 this.requestIdLfsr >> REQ_ID_LFSR_BITS - API.REQ_ID_LFSR_TAPS[3]) & 1;  /* taps */
+			this.requestIdLfsr = (short)((this.requestIdLfsr >> 1) | (lsb << (REQ_ID_LFSR_BITS - 1)));
+			return (time << REQ_ID_LFSR_BITS) | this.requestIdLfsr;
 		}
 
 		public void AddSessionMeta(Dictionary<string, string> metadata)
@@ -468,7 +468,7 @@ namespace GameMetricsApi
 
 		private void InitialiseRequestIdGenerator()
 		{
-			requestIdLfsr = (short)(new System.Random().Next(1, (1 << REQ_ID_LSFR_BITS) - 1));
+			requestIdLfsr = (short)(new System.Random().Next(1, (1 << REQ_ID_LFSR_BITS) - 1));
 		}
 
 		private void InitialiseStopwatch(DateTime? serverStartTime = null)
