@@ -77,7 +77,7 @@ public class PromotionalLevelController : PersonalityGameLevel
             var cross = brochures[number].transform.GetChild(0).gameObject;
             cross.SetActive(true);
             var anim = brochures[number].GetComponentInChildren<UIPunchColourAnim>();
-            StartCoroutine(anim.Animate(BROCHURE_COLOUR_NUM_TAP, 0, true));
+            StartCoroutine(anim.Animate(BROCHURE_COLOUR_NUM_TAP, BROCHURE_COLOUR_NUM_TAP, true));
         }
     }
 
@@ -307,7 +307,7 @@ public class PromotionalLevelController : PersonalityGameLevel
                     var cross = brochures[i].transform.GetChild(0).gameObject;
                     cross.SetActive(true);
                     var anim = brochures[i].GetComponentInChildren<UIPunchColourAnim>();
-                    StartCoroutine(anim.Animate(BROCHURE_COLOUR_NUM_CORRECT, 1, true));
+                    StartCoroutine(anim.Animate(BROCHURE_COLOUR_NUM_CORRECT, BROCHURE_COLOUR_NUM_CORRECT, true));
                 }
                 yield return StartCoroutine(levelAnimations.ShowSequenceCorrect(finalUserResponse.Value, lastBrochurePos));
             }
@@ -320,7 +320,7 @@ public class PromotionalLevelController : PersonalityGameLevel
                     var cross = brochures[i].transform.GetChild(0).gameObject;
                     cross.SetActive(true);
                     var anim = brochures[i].GetComponentInChildren<UIPunchColourAnim>();
-                    StartCoroutine(anim.Animate(BROCHURE_COLOUR_NUM_INCORRECT, 2, true));
+                    StartCoroutine(anim.Animate(BROCHURE_COLOUR_NUM_INCORRECT, BROCHURE_COLOUR_NUM_INCORRECT, true));
                 }
                 yield return StartCoroutine(levelAnimations.ShowSequenceIncorrect(finalUserResponse.Value, lastBrochurePos));
             }

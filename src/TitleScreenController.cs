@@ -467,10 +467,10 @@ public class TitleScreenController : MonoBehaviour {
                 }
 
                 // Create separate sessions on APT & PRS
-                apiPrs.CreateSession(inputPlayerKey, sessionKeyPrs, pin, DeviceUtils.GetDeviceInfo("1.30.3"), prsStartTime);
+                apiPrs.CreateSession(inputPlayerKey, sessionKeyPrs, pin, DeviceUtils.GetDeviceInfo(SCAPI.GAME_VERSION), prsStartTime);
                 sessionKeyPrs = apiPrs.sessionKey;
 
-                apiApt.CreateSession(inputPlayerKey, sessionKeyApt, pin, DeviceUtils.GetDeviceInfo("1.30.3"), aptStartTime);
+                apiApt.CreateSession(inputPlayerKey, sessionKeyApt, pin, DeviceUtils.GetDeviceInfo(SCAPI.GAME_VERSION), aptStartTime);
                 sessionKeyApt = apiApt.sessionKey;
 
                 SessionFiller.FillSessionInfo(responsePrs, responseApt, apiCodePrs.Value, apiCodeApt.Value, inputPlayerKey, sessionKeyPrs, sessionKeyApt);

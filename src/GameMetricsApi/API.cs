@@ -335,7 +335,7 @@ namespace GameMetricsApi
 
 		public int GenerateRequestId()
 		{
-			int time = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds % 262144;
+			int time = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds % (1 << REQ_ID_SEC_BITS);
 			int lsb = (this.requestIdLfsr >> REQ_ID_LFSR_BITS - API.REQ_ID_LFSR_TAPS[0] ^
 				 this.requestIdLfsr >> REQ_ID_LFSR_BITS - API.REQ_ID_LFSR_TAPS[1] ^
 				 this.requestIdLfsr >> REQ_ID_LFSR_BITS - API.REQ_ID_LFSR_TAPS[2] ^
