@@ -65,8 +65,6 @@ public class CoreDataLevelController : AptitudeGameLevel
 	private ItemBuffer<NumeracySequence, int> itemBuffer;
 	private int confirmationResult = -1;
 
-	private static TitleScreenReturner sn;
-
 	public override void Start()
 	{
 		base.Start();

@@ -40,7 +40,6 @@ public class StickyNotesLevelController : AptitudeGameLevel
     private bool showingHelp;
     private bool showingError;
     private GameCommon.Aptitude.ItemBuffer<GameCommon.Aptitude.AbstractReasoningSequence, int> itemBuffer;
-    private static GameCommon.TitleScreenReturner tj;
 
     public override void Start()
     {
